@@ -1321,7 +1321,7 @@ public partial class MainMenu : MonoBehaviour {
             float fullscreenTop=compact?top+height-56f:top+360f;
             string state=Screen.fullScreen?L10n.T("common.on"):L10n.T("common.off");
             if(GUI.Button(new Rect(x,fullscreenTop,compact?(contentW-12)*.5f:contentW,compact?46:56),
-                L10n.T("settings.fullscreen_shortcut")+"  ·  "+state,ghostButton))
+                L10n.T("settings.fullscreen")+"  ·  "+state,ghostButton))
                 Screen.fullScreen=!Screen.fullScreen;
         }
         bool twoFooterButtons=compact&&!Application.isMobilePlatform;

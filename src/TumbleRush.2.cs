@@ -21,7 +21,7 @@ public partial class TumbleRush : MonoBehaviour
         overUnder.ResetRound();
         // Start positions are refreshed by racer list order, so Spawn(i) must match the order
         // racers were registered: the player first, then the bots.
-        for (int i=0;i<racers.Count;i++) racerStarts[racers[i]]=overUnder.Spawn(i);
+        for (int i=0;i<racers.Count;i++) racerStarts[racers[i]]=overUnder.Spawn(i, 0);
     }
 
     public SpinCourse SpinCircuit => spinCircuit;
@@ -49,7 +49,7 @@ public partial class TumbleRush : MonoBehaviour
         string[] runners={"cartoon-boy","tiny-builder","tiny-doctor"};
         for (int i=1;i<=19;i++) {
             GameObject bot=new GameObject("Bot "+i.ToString("00"));bot.transform.SetParent(worldRoot);
-            Vector3 spawn=spinCircuit.Spawn(i);bot.transform.position=spawn;
+            Vector3 spawn=spinCircuit.Spawn(i, 0);bot.transform.position=spawn;
             Player racer=bot.AddComponent<Player>();
             // Bot models cycle through the three runners: bot 1 is cartoon-boy, bot 4 cartoon-boy
             // again.
@@ -69,7 +69,7 @@ public partial class TumbleRush : MonoBehaviour
     private void ResetSpinCircuit() {
         if (!IsSpinCircuit || !spinCircuit) return;
         spinCircuit.ResetRound();
-        for (int i=0;i<racers.Count;i++) racerStarts[racers[i]]=spinCircuit.Spawn(i);
+        for (int i=0;i<racers.Count;i++) racerStarts[racers[i]]=spinCircuit.Spawn(i, 0);
     }
 
     public TidalTrailCourse TidalTrail => tidalTrail;
@@ -256,7 +256,7 @@ public partial class TumbleRush : MonoBehaviour
 		EnsureFactoryFinalDrawbridge();
 		// The spawn is read after BuildCourse and the factory setup so it reflects the built
 		// course.
-		Vector3 spawn = DefaultRacerStart(true);
+		Vector3 spawn = DefaultRacerStart(true, 0);
         if (tutorialMode) checkpoint=spawn;
 		GameObject runner=GameObject.CreatePrimitive(PrimitiveType.Capsule);
 		runner.name="Runner";

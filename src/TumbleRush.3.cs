@@ -174,13 +174,13 @@ public partial class TumbleRush : MonoBehaviour
     private Vector3 DefaultRacerStart(bool human, int botIndex)
     {
         if (IsOverUnder && overUnder)
-            return overUnder.Spawn(human ? 0 : botIndex + 1);
+            return overUnder.Spawn(human ? 0 : botIndex + 1, 0);
         if (IsSpinCircuit && spinCircuit)
-            return spinCircuit.Spawn(human ? 0 : botIndex + 1);
+            return spinCircuit.Spawn(human ? 0 : botIndex + 1, 0);
         if (IsFrostPeaks && frostPeaks)
-            return frostPeaks.Spawn(human ? 0 : botIndex + 1);
+            return frostPeaks.Spawn(human ? 0 : botIndex + 1, 0);
         if (IsEmberRun && emberRun)
-            return emberRun.Spawn(human ? 0 : botIndex + 1);
+            return emberRun.Spawn(human ? 0 : botIndex + 1, 0);
         if (IsJungleRoll && jungleRoll)
             return jungleRoll.Spawn(human ? 0 : botIndex + 1);
         if (IsBalanceBay && balanceBay)

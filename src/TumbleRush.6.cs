@@ -351,7 +351,7 @@ public partial class TumbleRush : MonoBehaviour
     {
         // Idempotently replace the two former press hammers without
         // shifting any surviving route, pit, checkpoint or end-zone transform.
-        if (courseIndex != 4 || !worldRoot) return;
+        if (tutorialMode || courseIndex != 4 || !worldRoot) return;
         Transform oldLeft = worldRoot.Find("Factory Hammer Left - Demo Kit");
         Transform oldRight = worldRoot.Find("Factory Hammer Right - Demo Kit");
         bool alreadyUpgraded = oldLeft && oldRight
@@ -392,7 +392,7 @@ public partial class TumbleRush : MonoBehaviour
     {
         // Idempotently retrofit the post-vent exit spinner. Existing
         // checkpoints, pits, hubs, end zones and the other spinner remain.
-        if (courseIndex != 4 || !worldRoot) return;
+        if (tutorialMode || courseIndex != 4 || !worldRoot) return;
         Transform old = worldRoot.Find("Factory Cross Spinner");
         bool alreadyUpgraded = old && old.GetComponent<FactoryCrossSpinner>()
             && old.Find("Factory Cross Spinner Arm A")
@@ -427,7 +427,7 @@ public partial class TumbleRush : MonoBehaviour
         // Idempotently replace the rotary drum with three lane-aligned
         // pistons. Untouched route, checkpoints, pits, spinner, and finish
         // transforms remain intact.
-        if (courseIndex != 4 || !worldRoot) return;
+        if (tutorialMode || courseIndex != 4 || !worldRoot) return;
         Transform oldGroup = worldRoot.Find("Factory Lane Piston Gate");
         FactoryLanePiston[] oldPistons = oldGroup
             ? oldGroup.GetComponentsInChildren<FactoryLanePiston>(true)
@@ -482,7 +482,7 @@ public partial class TumbleRush : MonoBehaviour
         // Idempotently rebuild the wind corridor without shifting any
         // surviving route, pit, item or checkpoint transform. A corridor
         // whose zones lack an animated fan is replaced.
-        if (courseIndex != 4 || !worldRoot) return;
+        if (tutorialMode || courseIndex != 4 || !worldRoot) return;
         Transform kitGroup = worldRoot.Find("Factory Wind Corridor");
         FactorySideWindZone[] zones = kitGroup
             ? kitGroup.GetComponentsInChildren<FactorySideWindZone>(true)
@@ -516,7 +516,7 @@ public partial class TumbleRush : MonoBehaviour
         // Configure the three bridge rollers in place with their lane, phase
         // and speed defaults: no bridge lane, pit, spinner, route or
         // checkpoint moves.
-        if (courseIndex != 4 || !worldRoot) return;
+        if (tutorialMode || courseIndex != 4 || !worldRoot) return;
         float[] lanes = { -3.2f, 0f, 3.2f };
         float[] zs = { 113.3f, 116.4f, 119.5f };
         bool allReady = true;

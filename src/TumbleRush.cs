@@ -81,13 +81,6 @@ public partial class TumbleRush : MonoBehaviour
     Texture2D buttonNormal;
     Texture2D buttonHover;
     Texture2D buttonActive;
-    readonly List<Player> racers = new List<Player>();
-    readonly Dictionary<Player, Vector3> racerStarts = new Dictionary<Player, Vector3>();
-    readonly Dictionary<Player, int> placements = new Dictionary<Player, int>();
-    readonly List<Vector3> finishWaitingSpots = new List<Vector3>();
-    public bool tutorialMode;
-    int humanPlace;
-    public float Elapsed { get; private set; }
     public BalanceBayCourse BalanceBay => balanceBay;
     /// <summary>
     /// Course index 6 is Balance Bay only outside tutorial mode; the same index in a tutorial run

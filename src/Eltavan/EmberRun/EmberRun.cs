@@ -268,7 +268,7 @@ namespace Eltavan.EmberRun
             Burning = true; started = Time.time; anchor = racer.transform.position;
             // Renderer enabled states are saved so restore brings back only those that were on.
             for (int i = 0; i < visuals.Length; i++) if (visuals[i]) { visible[i] = visuals[i].enabled; visuals[i].enabled = false; }
-            racer.hits++; racer.momentum = Vector3.zero; racer.player.SetAIMove(Vector3.zero); racer.player.SetMovementEnabled(false);
+            racer.hits++; racer.momentum = Vector3.zero; racer.player.SetAIMove(Vector3.zero, false); racer.player.SetMovementEnabled(false);
             racer.enabled = false; racer.player.enabled = false; racer.body.enabled = false; sparks.enabled = true; Draw(0);
         }
         void Update()

@@ -4,7 +4,7 @@ namespace Eltavan.JungleRoll
 {
     public sealed class JungleRollObstacle:MonoBehaviour
     {
-        public enum Mechanism { BambooSweep, HangingLogs }
+        public enum Mechanism { BambooSweep, HangingLogs, RotatingBeams = BambooSweep }
         public Mechanism kind;public Transform[] pivots;public Collider[] shapes;
         public float period=4.4f,amplitude=52,armLength=5.8f,impactSpeed=9.5f;
         public float stagingDistance=5f,exitDistance=4f;
