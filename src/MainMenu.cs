@@ -966,6 +966,89 @@ public partial class MainMenu : MonoBehaviour {
         if(PremiumButton(play,"▶  "+L10n.T("menu.play"),true,!leaving)) modeSelection=true;
     }
     void DisposePremium() { if(premiumDisc) Destroy(premiumDisc); if(premiumScrollSkin) Destroy(premiumScrollSkin); premiumLabels.Clear(); }
+    void DrawMenuPage(MenuPageLayout page,string title,string subtitle) {
+        PreparePremium(); float u=page.unit;
+        GUI.color=new Color(.002f,.004f,.025f,.78f); GUI.DrawTexture(new Rect(0,0,Screen.width,Screen.height),Texture2D.whiteTexture); GUI.color=Color.white;
+        PremiumSurface(new Rect(page.panel.x+7*u,page.panel.y+8*u,page.panel.width,page.panel.height),new Color(0,0,.02f,.5f));
+        PremiumSurface(page.panel,MenuInk,true);
+        PremiumText(page.title,title,30*u,MenuWhite,true,TextAnchor.MiddleLeft);
+        PremiumText(page.subtitle,subtitle,15*u,MenuMuted,false,TextAnchor.MiddleLeft);
+        PremiumWallet(page.wallet,u);
+    }
+    void DrawSpins() {
+        Rect safe=GameInput.GuiSafeArea; PrepareCharacterStyles(safe.height<560f);
+        var page=new MenuPageLayout(safe); float u=page.unit; Rect c=page.content; bool animating=SpinAnimating;
+        DrawMenuPage(page,SpinText.T("title"),SpinText.T("subtitle"));
+        float size=page.narrow?Mathf.Min(c.width*.8f,c.height*.42f):Mathf.Min(c.height-28*u,c.width*.42f);
+        Rect tabs=page.narrow?new Rect(c.x,c.y,c.width,40*u):new Rect(c.x+size+24*u,c.y,c.width-size-24*u,40*u);
+        Rect wheel=page.narrow?new Rect(c.center.x-size/2,tabs.yMax+30*u,size,size):new Rect(c.x,c.y+28*u,size,size);
+        Rect col=page.narrow?new Rect(c.x,wheel.yMax+12*u,c.width,c.yMax-wheel.yMax-12*u):new Rect(tabs.x,tabs.yMax+10*u,tabs.width,c.yMax-tabs.yMax-10*u);
+        for(int i=0;i<2;i++) {
+            SpinWheel w=(SpinWheel)i; float tabW=(tabs.width-10*u)/2;
+            if(PremiumButton(new Rect(tabs.x+i*(tabW+10*u),tabs.y,tabW,tabs.height),SpinText.T(i==0?"skins":"abilities"),spinWheel==w,!animating)&&spinWheel!=w) { spinWheel=w; spinError=null; spinScroll=Vector2.zero; }
+        }
+        bool valid=SpinCatalog.Valid(spinWheel), canSpin=valid&&LocalCharacterInventory.CanSpin(spinWheel);
+        bool mine=spinReceipt!=null&&spinReceipt.wheel==spinWheel;
+        float angle=!mine?0:animating?Mathf.Lerp(spinFrom,spinTo,1-Mathf.Pow(1-Mathf.Clamp01((Time.realtimeSinceStartup-spinStarted)/SpinSeconds),3)):spinTo;
+        if(valid) {
+            DrawPrizeWheel(wheel,angle);
+            var rewards=SpinCatalog.Rewards(spinWheel);
+            PremiumText(new Rect(col.x,col.y,col.width,22*u),SpinText.T("reset"),12*u,Cyan,true,TextAnchor.MiddleLeft);
+            PremiumText(new Rect(col.x,col.y+28*u,col.width,20*u),SpinText.T("chances"),11*u,MenuMuted,true,TextAnchor.MiddleLeft);
+            float notice=spinWheel==SpinWheel.Abilities?40*u:0, rowH=52*u, rowGap=6*u;
+            Rect list=new Rect(col.x,col.y+54*u,col.width,Mathf.Max(1,col.height-54*u-notice-112*u));
+            float listH=rewards.Count*(rowH+rowGap)-rowGap, listW=list.width-(listH>list.height?16*u:0);
+            spinScroll=PremiumScroll(list,spinScroll,new Rect(0,0,listW,listH));
+            for(int i=0;i<rewards.Count;i++) {
+                SpinReward r=rewards[i]; Color accent=SpinCatalog.Color(r.rarity); Rect row=new Rect(0,i*(rowH+rowGap),listW,rowH);
+                bool owned=spinWheel==SpinWheel.Skins?LocalCharacterInventory.Owns(r.id):LocalCharacterInventory.OwnsAbility(r.id);
+                string note=SpinText.T(r.rarity.ToString())+(!owned?"":"  ·  "+(spinWheel==SpinWheel.Skins?string.Format(SpinText.T("duplicateHint"),r.duplicateCoins):SpinText.T("reserved")));
+                PremiumSurface(row,MenuCard);
+                PremiumDisc(new Rect(row.x+14*u,row.center.y-6*u,12*u,12*u),accent);
+                PremiumText(new Rect(row.x+38*u,row.y+5*u,row.width-160*u,23*u),r.Name,15*u,MenuWhite,true,TextAnchor.MiddleLeft);
+                PremiumText(new Rect(row.x+38*u,row.y+28*u,row.width-160*u,19*u),note,11*u,accent,true,TextAnchor.MiddleLeft);
+                PremiumText(new Rect(row.xMax-122*u,row.y,108*u,row.height),(SpinCatalog.Chance(spinWheel,i)*100).ToString("0.#",CultureInfo.CurrentCulture)+"%",20*u,MenuWhite,true,TextAnchor.MiddleRight);
+            }
+            EndPremiumScroll(list,spinScroll,listH);
+            if(notice>0) PremiumText(new Rect(col.x,list.yMax+6*u,col.width,notice-6*u),SpinText.T("abilityNotice"),12*u,Yellow,false,TextAnchor.MiddleLeft);
+        }
+        Rect result=new Rect(col.x,col.yMax-100*u,col.width,100*u);
+        if(!valid) RewardLabel(result,SpinText.T("error"),characterPageBody,Pink);
+        else if(mine||spinReceipt==null||!string.IsNullOrEmpty(spinError)) DrawSpinResult(result);
+        PremiumText(page.footnote,SpinText.T("oddsNote"),11*u,MenuMuted,false,TextAnchor.MiddleLeft);
+        if(PremiumButton(page.back,"‹  "+CharacterText.T("common.back"))) lobbyPage=LobbyPage.Home;
+        TimeSpan left=BrasiliaSpinDay.UntilReset(DateTimeOffset.UtcNow);
+        string label=animating?SpinText.T("spinning"):canSpin||!valid?SpinText.T("spin"):SpinText.T("tomorrow")+"  "+string.Format("{0:00}:{1:00}:{2:00}",(int)left.TotalHours,left.Minutes,left.Seconds);
+        if(PremiumButton(page.action,label,true,canSpin&&!animating)) {
+            SpinReceipt receipt; spinError=null;
+            try {
+                SpinResult spun=LocalCharacterInventory.TrySpin(spinWheel,out receipt);
+                if(spun==SpinResult.Success) {
+                    float step=360f/SpinCatalog.Rewards(spinWheel).Count;
+                    spinFrom=Mathf.Repeat(angle,360f); spinTo=spinFrom+360f*4+Mathf.Repeat(-receipt.index*step-spinFrom,360f);
+                    spinReceipt=receipt; spinStarted=Time.realtimeSinceStartup;
+                } else if(spun==SpinResult.InvalidCatalog) spinError=SpinText.T("error");
+            } catch(Exception e) { Debug.LogWarning(e); spinError=SpinText.T("error"); }
+        }
+        GUI.color=Color.white;
+    }
+    void DrawPremiumShop() {
+        var page=new MenuPageLayout(GameInput.GuiSafeArea); float u=page.unit; Rect c=page.content;
+        DrawMenuPage(page,SpinText.T("store"),SpinText.T("storeNote"));
+        int columns=page.narrow?1:3; float gap=16*u, cardH=page.narrow?Mathf.Min(300*u,Mathf.Max(c.height,200*u)):c.height;
+        float contentH=Mathf.CeilToInt(3f/columns)*(cardH+gap)-gap, contentW=c.width-(contentH>c.height?16*u:0), cardW=(contentW-gap*(columns-1))/columns;
+        storeScroll=PremiumScroll(c,storeScroll,new Rect(0,0,contentW,contentH));
+        for(int i=0;i<3;i++) {
+            Rect card=new Rect(i%columns*(cardW+gap),i/columns*(cardH+gap),cardW,cardH);
+            PremiumSurface(card,MenuCard,true);
+            DrawStoreArt(new Rect(card.x+16*u,card.y+16*u,card.width-32*u,Mathf.Max(1,card.height-140*u)),i);
+            PremiumText(new Rect(card.x+16*u,card.yMax-116*u,card.width-32*u,32*u),SpinText.T(i==2?"boost":"coinPack"),19*u,MenuWhite,true,TextAnchor.MiddleCenter);
+            PremiumText(new Rect(card.x+16*u,card.yMax-76*u,card.width-32*u,58*u),SpinText.T("storeFuture"),13*u,MenuMuted,false,TextAnchor.MiddleCenter);
+        }
+        EndPremiumScroll(c,storeScroll,contentH);
+        if(PremiumButton(page.back,"‹  "+CharacterText.T("common.back"))) lobbyPage=LobbyPage.Home;
+        GUI.color=Color.white;
+    }
     void DrawMainPanel(float t) {
         Rect safe = GameInput.GuiSafeArea; bool compact = safe.height < 560f;
         // Entrance motion uses a back-out ease that slightly overshoots.
