@@ -181,7 +181,7 @@ namespace UnityEngine
                     Vector3 h = (a + b) * .5f - s.C; h.y = 0f;
                     normal = h.sqrMagnitude > 1e-10f ? h.normalized : Vector3.up;
                     Vector3 axis = s.P1 - s.P0;
-                    if (axis.sqrMagnitude > 1e-10f && Math.Abs(Vector3.Dot(normal, axis.normalized)) > .99f) normal = Vector3.Cross(axis.normalized, Vector3.right).normalized;
+                    if (axis.sqrMagnitude > 1e-10f && Math.Abs(Vector3.Dot(normal, axis.normalized)) > .99f) normal = Vector3.Cross(axis.normalized, Vector3.up).normalized;
                 }
                 point = c2 + normal * s.R;
                 return d - s.R;
