@@ -455,4 +455,7 @@ public static class L10n
                     Debug.LogError("[L10n] Tradução vazia: " + entry.Key + " idioma=" + (GameLanguage)i);
         }
     }
+
+    [RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.SubsystemRegistration)]
+    private static void ResetStatics() { initialized = false; }
 }
