@@ -92,7 +92,6 @@ public sealed class FactoryPunchGate : MonoBehaviour
     {
         if (!configured) return true;
         seconds = Mathf.Max(0f, seconds);
-        if (seconds >= StrikeAt) return false;
         return CycleTime(clock) + seconds <= StrikeAt;
     }
 
