@@ -46,7 +46,7 @@ namespace UnityEngine
         internal int RebindCount;
 
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
-        public Avatar avatar { get; set; }
+        public Avatar avatar { get; }
         public bool applyRootMotion { get; set; }
         public AnimatorCullingMode cullingMode { get; set; } = AnimatorCullingMode.AlwaysAnimate;
         public AnimatorUpdateMode updateMode { get; set; } = AnimatorUpdateMode.Normal;
@@ -66,10 +66,8 @@ namespace UnityEngine
         }
         public float GetFloat(string name) { return name != null && floats.TryGetValue(name, out float v) ? v : 0f; }
         public void SetBool(string name, bool value) { if (name != null) bools[name] = value; }
-        internal bool GetBoolInternal(string name) { return name != null && bools.TryGetValue(name, out bool v) && v; }
         public void SetTrigger(string name) { if (name != null) triggers.Add(name); }
         public void ResetTrigger(string name) { if (name != null) triggers.Remove(name); }
-        internal bool IsTriggerSetInternal(string name) { return name != null && triggers.Contains(name); }
 
         public void Play(string stateName, int layer, float normalizedTime)
         {

@@ -88,8 +88,6 @@ namespace UnityEngine
     {
         Vector3 m_Center = Vector3.zero;
         float m_Radius = .5f;
-        public Vector3 center { get { return m_Center; } set { m_Center = value; Invalidate(); } }
-        public float radius { get { return m_Radius; } set { m_Radius = value; Invalidate(); } }
         internal override bool BuildShape(Vector3 pos, Quaternion rot, Vector3 scale, out PhysShape s)
         {
             Vector3 c = pos + rot * Vector3.Scale(m_Center, scale);
@@ -142,7 +140,7 @@ namespace UnityEngine
     {
         Vector3 m_Center = Vector3.zero;
         float m_Height = 2f, m_Radius = .5f, m_Skin = .08f, m_Step = .3f;
-        public Vector3 center { get { return m_Center; } set { m_Center = value; Invalidate(); } }
+        public Vector3 center { get { return m_Center; } }
         public float height { get { return m_Height; } set { m_Height = value; Invalidate(); } }
         public float radius { get { return m_Radius; } set { m_Radius = value; Invalidate(); } }
         public float skinWidth { get { return m_Skin; } set { m_Skin = value; } }

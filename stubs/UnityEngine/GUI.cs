@@ -123,9 +123,6 @@ namespace UnityEngine
             return text;
         }
 
-        public static float HorizontalSlider(Rect position, float value, float leftValue, float rightValue)
-            => HorizontalSlider(position, value, leftValue, rightValue, skin.horizontalSlider, skin.horizontalSliderThumb);
-
         public static float HorizontalSlider(Rect position, float value, float leftValue, float rightValue, GUIStyle slider, GUIStyle thumb)
         {
             Event e = Event.current;

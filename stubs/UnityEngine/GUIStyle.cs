@@ -26,7 +26,6 @@ namespace UnityEngine
     {
         public static readonly GUIContent none = new GUIContent("");
         public string text { get; set; }
-        public GUIContent() { text = ""; }
         public GUIContent(string text) { this.text = text ?? ""; }
     }
 

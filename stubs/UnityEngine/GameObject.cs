@@ -256,8 +256,6 @@ namespace UnityEngine
             }
         }
 
-        public T GetComponentInParent<T>() { return GetComponentInParent<T>(false); }
-
         public T GetComponentInParent<T>(bool includeInactive)
         {
             for (Transform t = m_transform; (object)t != null; t = t.ParentInternal)

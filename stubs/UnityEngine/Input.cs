@@ -59,7 +59,6 @@ namespace UnityEngine
         }
 
         public static bool GetKeyDown(KeyCode key) => down.Contains(key);
-        internal static bool GetKeyInternal(KeyCode key) => held.Contains(key);
 
         public static bool GetButtonDown(string buttonName)
         {

@@ -41,14 +41,6 @@ namespace UnityEngine
             return target;
         }
 
-        public static void FromJsonOverwrite(string json, object objectToOverwrite)
-        {
-            if (objectToOverwrite == null) throw new ArgumentNullException(nameof(objectToOverwrite));
-            if (string.IsNullOrEmpty(json)) return;
-            JsonElement root = ParseRoot(json);
-            ReadObjectInto(root, objectToOverwrite, objectToOverwrite.GetType(), 0);
-        }
-
         private static JsonElement ParseRoot(string json)
         {
             try

@@ -35,11 +35,10 @@ namespace UnityEngine
             get { return (Color[])cols.Clone(); }
             set { cols = value == null ? new Color[0] : (Color[])value.Clone(); }
         }
-        public Bounds bounds { get { return localBounds; } set { localBounds = value; } }
+        public Bounds bounds { get { return localBounds; } }
         public Matrix4x4[] bindposes { get { return new Matrix4x4[0]; } }
         public BoneWeight[] boneWeights { get { return new BoneWeight[0]; } }
         public bool isReadable { get { return true; } }
-        internal int vertexCount { get { return verts.Length; } }
 
         public void Clear()
         {
@@ -211,13 +210,13 @@ namespace UnityEngine
 
     public struct BoneWeight
     {
-        public int boneIndex0 { get; set; }
-        public int boneIndex1 { get; set; }
-        public int boneIndex2 { get; set; }
-        public int boneIndex3 { get; set; }
-        public float weight0 { get; set; }
-        public float weight1 { get; set; }
-        public float weight2 { get; set; }
-        public float weight3 { get; set; }
+        public int boneIndex0 { get; }
+        public int boneIndex1 { get; }
+        public int boneIndex2 { get; }
+        public int boneIndex3 { get; }
+        public float weight0 { get; }
+        public float weight1 { get; }
+        public float weight2 { get; }
+        public float weight3 { get; }
     }
 }

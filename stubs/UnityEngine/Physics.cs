@@ -328,23 +328,6 @@ namespace UnityEngine
             return true;
         }
 
-        // Cheap reject: does the ray segment [0, maxD] meet the AABB grown by r?
-        public static bool RayAabb(Vector3 o, Vector3 invD, Vector3 d, float maxD, Vector3 min, Vector3 max, float r)
-        {
-            float t0 = 0f, t1 = maxD;
-            for (int i = 0; i < 3; i++)
-            {
-                float oi = Get(o, i), lo = Get(min, i) - r, hi = Get(max, i) + r;
-                if (Math.Abs(Get(d, i)) < 1e-12f) { if (oi < lo || oi > hi) return false; continue; }
-                float inv = Get(invD, i), ta = (lo - oi) * inv, tb = (hi - oi) * inv;
-                if (ta > tb) { float x = ta; ta = tb; tb = x; }
-                if (ta > t0) t0 = ta;
-                if (tb < t1) t1 = tb;
-                if (t0 > t1) return false;
-            }
-            return true;
-        }
-
         // Ray (radius 0) or sphere (radius > 0) cast along unit d. A shape that already contains the origin
         // (ray) or overlaps the start sphere (sphere cast) is not hit.
         public static bool Cast(ref PhysShape s, Vector3 o, Vector3 d, float radius, float maxD, out float t, out Vector3 normal, out Vector3 point)

@@ -15,19 +15,15 @@ namespace UnityEngine
         internal static string FilePath => Path.Combine(Application.persistentDataPath, FileName);
 
         public static void SetInt(string key, int value) => values[key] = value;
-        public static void SetFloat(string key, float value) => values[key] = value;
         public static void SetString(string key, string value) => values[key] = value ?? "";
 
         public static int GetInt(string key) => GetInt(key, 0);
         public static int GetInt(string key, int defaultValue) => key != null && values.TryGetValue(key, out object v) && v is int i ? i : defaultValue;
-        public static float GetFloat(string key) => GetFloat(key, 0f);
-        public static float GetFloat(string key, float defaultValue) => key != null && values.TryGetValue(key, out object v) && v is float f ? f : defaultValue;
         public static string GetString(string key) => GetString(key, "");
         public static string GetString(string key, string defaultValue) => key != null && values.TryGetValue(key, out object v) && v is string s ? s : defaultValue;
 
         public static bool HasKey(string key) => key != null && values.ContainsKey(key);
         public static void DeleteKey(string key) { if (key != null) values.Remove(key); }
-        public static void DeleteAll() => values.Clear();
 
         public static void Save()
         {

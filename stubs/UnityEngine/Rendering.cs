@@ -77,7 +77,6 @@ namespace UnityEngine
             block = new MaterialPropertyBlock();
             block.CopyFrom(properties);
         }
-        internal MaterialPropertyBlock PropertyBlockInternal { get { return block; } }
 
         public Bounds bounds { get { return WorldBoundsInternal(); } }
 
@@ -139,7 +138,7 @@ namespace UnityEngine
     {
         private bool hasLocalBounds;
         private Bounds local;
-        public Mesh sharedMesh { get; set; }
+        public Mesh sharedMesh { get; }
         public Transform[] bones { get; set; } = new Transform[0];
         public bool updateWhenOffscreen { get; set; }
         public bool forceMatrixRecalculationPerRender { get; set; }
@@ -478,14 +477,13 @@ namespace UnityEngine
     [RequireComponent(typeof(MeshRenderer))]
     public class TextMesh : Component
     {
-        private Font fontSet;
         public string text { get; set; } = "";
         public float characterSize { get; set; } = 1f;
         public int fontSize { get; set; }
         public TextAnchor anchor { get; set; } = TextAnchor.UpperLeft;
         public TextAlignment alignment { get; set; } = TextAlignment.Left;
         public Color color { get; set; } = Color.white;
-        public Font font { get { return fontSet != null ? fontSet : Font.Default; } set { fontSet = value; } }
+        public Font font { get { return Font.Default; } }
 
         // Plain metric: each character is characterSize*fontSize*0.05 wide, each line characterSize*fontSize*0.1 high.
         internal Bounds LocalBoundsInternal()

@@ -12,7 +12,6 @@ namespace UnityEngine
         internal static string Root => Path.Combine(AppContext.BaseDirectory, "Resources");
 
         public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
-        public static Object Load(string path) => Load(path, typeof(Object));
 
         public static Object Load(string path, Type systemTypeInstance)
         {
@@ -42,7 +41,6 @@ namespace UnityEngine
             for (int i = 0; i < all.Length; i++) result[i] = (T)all[i];
             return result;
         }
-        public static Object[] LoadAll(string path) => LoadAll(path, typeof(Object));
 
         public static Object[] LoadAll(string path, Type systemTypeInstance)
         {
@@ -70,8 +68,6 @@ namespace UnityEngine
             for (int i = 0; i < found.Count; i++) result[i] = found[i].asset;
             return result;
         }
-
-        public static void UnloadAsset(Object assetToUnload) { }
 
         internal static void ResetInternal() => cache.Clear();
 

@@ -24,12 +24,6 @@ namespace UnityEngine
         public static bool autorotateToPortraitUpsideDown { get; set; } = true;
         public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
 
-        internal static void SetSizeInternal(int w, int h)
-        {
-            width = w < 1 ? 1 : w;
-            height = h < 1 ? 1 : h;
-        }
-
         internal static void ResetInternal()
         {
             width = 1280; height = 720; fullScreen = true;

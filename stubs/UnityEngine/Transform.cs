@@ -32,7 +32,6 @@ namespace UnityEngine
         public Transform parent
         {
             get { return m_parent; }
-            set { SetParent(value, true); }
         }
 
         public int childCount { get { return children.Count; } }
@@ -187,7 +186,6 @@ namespace UnityEngine
         public Vector3 eulerAngles
         {
             get { return EulerOf(rotation); }
-            set { rotation = Quaternion.Euler(value); }
         }
 
         public Vector3 lossyScale
@@ -209,8 +207,8 @@ namespace UnityEngine
             this.rotation = rotation;
         }
 
-        public Vector3 right { get { return rotation * Vector3.right; } set { rotation = Quaternion.FromToRotation(Vector3.right, value); } }
-        public Vector3 up { get { return rotation * Vector3.up; } set { rotation = Quaternion.FromToRotation(Vector3.up, value); } }
+        public Vector3 right { get { return rotation * Vector3.right; } }
+        public Vector3 up { get { return rotation * Vector3.up; } }
         public Vector3 forward { get { return rotation * Vector3.forward; } set { rotation = Quaternion.LookRotation(value); } }
 
         public void Rotate(float xAngle, float yAngle, float zAngle) { Rotate(xAngle, yAngle, zAngle, Space.Self); }
@@ -245,12 +243,6 @@ namespace UnityEngine
             Vector3 v = vector;
             for (Transform t = this; t != null; t = t.m_parent) v = t.lr * Vector3.Scale(t.ls, v);
             return v;
-        }
-
-        public Vector3 InverseTransformVector(Vector3 vector)
-        {
-            Vector3 v = m_parent == null ? vector : m_parent.InverseTransformVector(vector);
-            return InvScale(Quaternion.Inverse(lr) * v, ls);
         }
 
         static Vector3 InvScale(Vector3 v, Vector3 s)
