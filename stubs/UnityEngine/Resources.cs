@@ -98,7 +98,7 @@ namespace UnityEngine
             try
             {
                 if (kind == typeof(AudioClip)) asset = LoadWav(file);
-                else if (kind == typeof(GameObject)) asset = GameObject.CreateAsset(Path.GetFileNameWithoutExtension(file));
+                else if (kind == typeof(GameObject)) asset = LoadPrefab(file);
             }
             catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
             {
@@ -107,6 +107,77 @@ namespace UnityEngine
             }
             if (asset != null) cache[key] = asset;
             return asset;
+        }
+
+        // A blank placeholder model in the smallest part of the engine's YAML prefab form: GameObject
+        // m_Name; Transform m_GameObject, m_Father, m_LocalPosition, m_LocalScale; MeshFilter m_Mesh
+        // (the built-in cube); MeshRenderer. The root is named after the file.
+        private static GameObject LoadPrefab(string file)
+        {
+            var docs = new List<(string type, string id, Dictionary<string, string> fields)>();
+            foreach (string raw in File.ReadAllLines(file))
+            {
+                string line = raw.TrimEnd();
+                if (line.StartsWith("--- !u!", StringComparison.Ordinal))
+                {
+                    int amp = line.IndexOf('&');
+                    docs.Add((null, amp < 0 ? "" : line.Substring(amp + 1).Split(' ')[0], new Dictionary<string, string>()));
+                }
+                else if (docs.Count > 0 && docs[docs.Count - 1].type == null && line.EndsWith(":", StringComparison.Ordinal) && !line.StartsWith(" ", StringComparison.Ordinal))
+                    docs[docs.Count - 1] = (line.TrimEnd(':'), docs[docs.Count - 1].id, docs[docs.Count - 1].fields);
+                else if (docs.Count > 0 && line.StartsWith("  ", StringComparison.Ordinal) && line[2] != ' ' && line[2] != '-' && line.IndexOf(':') > 0)
+                {
+                    int colon = line.IndexOf(':');
+                    docs[docs.Count - 1].fields[line.Substring(2, colon - 2)] = line.Substring(colon + 1).Trim();
+                }
+            }
+            var objects = new Dictionary<string, GameObject>();
+            var transforms = new Dictionary<string, Transform>();
+            foreach (var d in docs)
+                if (d.type == "GameObject") objects[d.id] = GameObject.CreateAsset(d.fields.TryGetValue("m_Name", out string n) ? n : "GameObject");
+            GameObject root = null;
+            foreach (var d in docs)
+            {
+                if (!objects.TryGetValue(Map(d.fields, "m_GameObject", "fileID"), out GameObject go)) continue;
+                if (d.type == "Transform")
+                {
+                    transforms[d.id] = go.transform;
+                    go.transform.localPosition = Vec(d.fields, "m_LocalPosition", Vector3.zero);
+                    go.transform.localScale = Vec(d.fields, "m_LocalScale", Vector3.one);
+                }
+                else if (d.type == "MeshFilter")
+                    go.AddComponent<MeshFilter>().sharedMesh = Map(d.fields, "m_Mesh", "fileID") == "10202"
+                        && Map(d.fields, "m_Mesh", "guid") == "0000000000000000e000000000000000" ? Mesh.CreatePrimitiveMesh(PrimitiveType.Cube) : null;
+                else if (d.type == "MeshRenderer") go.AddComponent<MeshRenderer>();
+            }
+            foreach (var d in docs)
+            {
+                if (d.type != "Transform" || !transforms.TryGetValue(d.id, out Transform t)) continue;
+                if (transforms.TryGetValue(Map(d.fields, "m_Father", "fileID"), out Transform father)) t.SetParentInternal(father, false, false);
+                else if (root == null) root = t.gameObject;
+            }
+            if (root == null) return GameObject.CreateAsset(Path.GetFileNameWithoutExtension(file));
+            root.name = Path.GetFileNameWithoutExtension(file);
+            return root;
+        }
+
+        // One key of an inline map such as {x: 0, y: 1, z: 0} or {fileID: 400000}.
+        private static string Map(Dictionary<string, string> fields, string field, string key)
+        {
+            if (!fields.TryGetValue(field, out string value)) return "";
+            foreach (string part in value.Trim('{', '}').Split(','))
+            {
+                int colon = part.IndexOf(':');
+                if (colon > 0 && part.Substring(0, colon).Trim() == key) return part.Substring(colon + 1).Trim();
+            }
+            return "";
+        }
+
+        private static Vector3 Vec(Dictionary<string, string> fields, string field, Vector3 fallback)
+        {
+            if (!fields.ContainsKey(field)) return fallback;
+            float Axis(string k) => float.TryParse(Map(fields, field, k), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float f) ? f : 0f;
+            return new Vector3(Axis("x"), Axis("y"), Axis("z"));
         }
 
         private static AudioClip LoadWav(string file)

@@ -35,6 +35,11 @@ public class FactoryTests
     {
         TumbleRush game = StartFactoryRace();
         Player runner = Runner();
+        // The intake corridor is built once and kept, so a runner who stands in it is pushed within one gust cycle.
+        GameObject corridor = GameObject.Find("Factory Wind Corridor");
+        Place(runner, new Vector3(0f, 0.5f, 91.4f));
+        Play.Until(() => Mathf.Abs(runner.transform.position.x) > 1f, 4.6f, "the intake wind to push the runner");
+        Assert.Same(corridor, GameObject.Find("Factory Wind Corridor"));
         FactoryPunchGate[] gates = Gates();
         FactoryPunchGate gate = gates[0];
         Transform fist = gate.HeadCollider.transform;
