@@ -274,13 +274,7 @@ namespace UnityEngine
 
         static Matrix4x4 TRS(Vector3 p, Quaternion q, Vector3 s)
         {
-            Vector3 c0 = q * new Vector3(s.x, 0, 0), c1 = q * new Vector3(0, s.y, 0), c2 = q * new Vector3(0, 0, s.z);
-            Matrix4x4 m = Matrix4x4.identity;
-            m.m00 = c0.x; m.m10 = c0.y; m.m20 = c0.z;
-            m.m01 = c1.x; m.m11 = c1.y; m.m21 = c1.z;
-            m.m02 = c2.x; m.m12 = c2.y; m.m22 = c2.z;
-            m.m03 = p.x; m.m13 = p.y; m.m23 = p.z;
-            return m;
+            return Columns(q * new Vector3(s.x, 0, 0), q * new Vector3(0, s.y, 0), q * new Vector3(0, 0, s.z), p);
         }
 
         // (T R S)^-1 = S^-1 R^-1 T^-1
@@ -290,14 +284,12 @@ namespace UnityEngine
             Vector3 ix = new Vector3(SafeDiv(1f, s.x), SafeDiv(1f, s.y), SafeDiv(1f, s.z));
             // Rows of S^-1 R^-1: columns of R^-1 scaled per row.
             Vector3 c0 = Vector3.Scale(ix, qi * Vector3.right), c1 = Vector3.Scale(ix, qi * Vector3.up), c2 = Vector3.Scale(ix, qi * Vector3.forward);
-            Vector3 t = Vector3.Scale(ix, qi * -p);
-            Matrix4x4 m = Matrix4x4.identity;
-            m.m00 = c0.x; m.m10 = c0.y; m.m20 = c0.z;
-            m.m01 = c1.x; m.m11 = c1.y; m.m21 = c1.z;
-            m.m02 = c2.x; m.m12 = c2.y; m.m22 = c2.z;
-            m.m03 = t.x; m.m13 = t.y; m.m23 = t.z;
-            return m;
+            return Columns(c0, c1, c2, Vector3.Scale(ix, qi * -p));
         }
+
+        // An affine matrix from its three axis columns and its translation.
+        static Matrix4x4 Columns(Vector3 c0, Vector3 c1, Vector3 c2, Vector3 t) =>
+            new Matrix4x4(new Vector4(c0.x, c0.y, c0.z, 0f), new Vector4(c1.x, c1.y, c1.z, 0f), new Vector4(c2.x, c2.y, c2.z, 0f), new Vector4(t.x, t.y, t.z, 1f));
 
         static float Wrap360(float a)
         {
