@@ -14,7 +14,7 @@ public sealed class AirVentTrigger : MonoBehaviour
     {
         if (!owner) return;
         // The player component may sit on a parent of the collider that was hit.
-        Player racer = other.GetComponent<Player>() ?? other.GetComponentInParent<Player>();
+        Player racer = other.GetComponent<Player>(); if (!racer) racer = other.GetComponentInParent<Player>();
         if (racer) owner.TryLaunch(racer);
     }
 }

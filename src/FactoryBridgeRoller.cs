@@ -92,6 +92,6 @@ public sealed class FactoryBridgeRoller : MonoBehaviour
             else body.MovePosition(next);
         }
         else transform.position = next;
-        rotor.localRotation = restRotation * Quaternion.AngleAxis(angle, Vector3.right);
+        if (rotor) rotor.localRotation = restRotation * Quaternion.AngleAxis(angle, Vector3.right);
     }
 }

@@ -93,6 +93,7 @@ public sealed class FactoryLanePistonGateController : MonoBehaviour
                 switchAt = Time.fixedTime + UnityEngine.Random.Range(0.72f, 0.98f);
             }
         }
+        else if (openLane < 0 || openLane >= 3) ChooseInitialPattern();
         else if (Time.fixedTime >= switchAt) BeginPatternChange();
     }
 
@@ -102,7 +103,7 @@ public sealed class FactoryLanePistonGateController : MonoBehaviour
         pistons = new FactoryLanePiston[3];
         foreach (FactoryLanePiston piston in GetComponentsInChildren<FactoryLanePiston>(true))
         {
-            if (piston && piston.LaneIndex >= 0 && piston.LaneIndex < 3) pistons[piston.LaneIndex] = piston;
+            if (piston && piston.LaneIndex >= 0 && piston.LaneIndex < 3) { piston.PrepareForCoordinatedGate(); pistons[piston.LaneIndex] = piston; }
         }
     }
 

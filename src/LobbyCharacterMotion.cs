@@ -46,10 +46,11 @@ public class LobbyCharacterMotion : MonoBehaviour
         nextGesture = Time.unscaledTime + Random.Range(6.5f, 9.5f);
     }
 
-    // Keep this purely cosmetic body anchored to its initial local pose,
+    // Keep this purely cosmetic body anchored to the local pose Initialize stored,
     // independent of any competing motion.
     private void LateUpdate()
     {
+        if (!animator) return;
         transform.localPosition = anchoredLocalPosition;
         transform.localRotation = anchoredLocalRotation;
     }

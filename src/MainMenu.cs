@@ -1362,7 +1362,7 @@ public partial class MainMenu : MonoBehaviour {
         if(DrawModeCard(online,"mode.online.title","mode.online.body","mode.status.server",Pink,false)) { OpenModeNotice("mode.online.title","mode.online.notice"); }
         if(DrawModeCard(ranked,"mode.ranked.title","mode.ranked.body","mode.status.locked",new Color(.78f,.34f,1f),true)) { OpenModeNotice("mode.ranked.title","mode.ranked.notice"); }
         float buttonY=top+height-(compact?49:68), buttonH=compact?42:54, buttonW=Mathf.Min(compact?200:280,(width-pad*2)*.30f);
-        GUI.enabled=!leaving;
+        GUI.enabled=GUI.enabled&&!leaving;
         if(GUI.Button(new Rect(left+pad,buttonY,buttonW,buttonH),"‹   "+L10n.T("settings.back"),ghostButton)) modeSelection=false;
         if(GUI.Button(new Rect(left+pad+buttonW+gap,buttonY,width-pad*2-buttonW-gap,buttonH),"▶   "+L10n.T("mode.training.title")+"  ·  "+L10n.T("mode.status.available"),playButton)) StartMode(true,-1);
         GUI.enabled=true;

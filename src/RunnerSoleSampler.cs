@@ -38,9 +38,9 @@ public sealed class RunnerSoleSampler
                 // Skinning needs one bone weight per vertex; renderers without that match, or
                 // unreadable meshes, are skipped.
                 if (weights.Length != original.Length) continue;
-                // Baking with scale uses the current pose, so the sole candidates come from how
-                // the character stands now.
-                renderer.BakeMesh(probe, true);
+                // Baking uses the current pose, so the sole candidates come from how the character
+                // stands now; the renderer's scale is left to TransformPoint below.
+                renderer.BakeMesh(probe, false);
                 Vector3[] world = probe.vertices;
                 if (world.Length != original.Length) continue;
 

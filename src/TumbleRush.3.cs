@@ -499,7 +499,7 @@ public partial class TumbleRush : MonoBehaviour
         float bodySurfaceY = r.max.y + .035f;
         // The trigger is a little narrower than the belt, but never under 1 wide.
         float physicsWidth = Mathf.Max(1f, r.size.x - .07f);
-        ConveyorBeltVisual visual = belt.GetComponent<ConveyorBeltVisual>() ?? belt.AddComponent<ConveyorBeltVisual>();
+        ConveyorBeltVisual visual = belt.GetComponent<ConveyorBeltVisual>(); if (!visual) visual = belt.AddComponent<ConveyorBeltVisual>();
         visual.Configure(textureScroll);
 
         // The top surface is the solid part; the area above it is a trigger that carries racers.

@@ -338,7 +338,7 @@ public partial class TumbleRush : MonoBehaviour
                 }
                 // The ?? operator is used here. Unity's overloaded null check does not apply to
                 // it, so a destroyed component would be reused instead of replaced.
-                var controller = oldTurbine.GetComponent<FactoryLaunchTurbine>() ?? oldTurbine.gameObject.AddComponent<FactoryLaunchTurbine>();
+                var controller = oldTurbine.GetComponent<FactoryLaunchTurbine>(); if (!controller) controller = oldTurbine.gameObject.AddComponent<FactoryLaunchTurbine>();
                 controller.Configure(insideFanTransform, pads);
                 layoutRecorder?.TrackAdditionalSubtree(oldTurbine);
                 var line = new GameObject("Turbine " + suffix + " Supply Line").AddComponent<LineRenderer>(); line.transform.SetParent(group,false); line.useWorldSpace=false; line.widthMultiplier=.13f; line.numCornerVertices=4; line.sharedMaterial=Mat(new Color(.11f,.32f,.42f)); line.shadowCastingMode=UnityEngine.Rendering.ShadowCastingMode.Off;

@@ -223,7 +223,7 @@ public partial class TumbleRush : MonoBehaviour {
         // this right for negative scale components.
         surface.transform.position = new Vector3(position.x, position.y + Mathf.Abs(scale.y) * 0.5f + 0.025f, position.z);
         // Unity's unscaled plane is 10x10 world units.
-        surface.transform.localScale = new Vector3(Mathf.Abs(scale.x) / CompletionDelay, 1f, Mathf.Abs(scale.z) / CompletionDelay);
+        surface.transform.localScale = new Vector3(Mathf.Abs(scale.x) / 10f, 1f, Mathf.Abs(scale.z) / 10f);
         // The surface is visual only. Players must pass through it into the fall-zone trigger.
         Object.Destroy(surface.GetComponent<Collider>());
 

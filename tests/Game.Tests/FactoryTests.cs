@@ -180,4 +180,32 @@ public class FactoryTests
             Assert.True(Vector3.Angle(moved, push) < 3f, lane.name + " pushed off its worldPush: " + moved);
         }
     }
+
+    // A gate enabled before its pistons exist takes them up and switches its gap; a roller given no rotor is still placed.
+    [Fact]
+    public void GateTakesUpLatePistonsAndRotorlessRollerIsPlaced()
+    {
+        Headless.Start(Play.NewData());
+        var gate = new GameObject("gate").AddComponent<FactoryLanePistonGateController>();
+        var pistons = new FactoryLanePiston[3];
+        for (int i = 0; i < 3; i++)
+        {
+            pistons[i] = new GameObject("piston").AddComponent<FactoryLanePiston>();
+            pistons[i].transform.SetParent(gate.transform, false);
+            pistons[i].Configure(i);
+        }
+        Headless.Wait(.5f);
+        var opened = new HashSet<int>();
+        for (int f = 0; f < 240; f++)
+        {
+            Headless.Frame();
+            Assert.True(pistons.Count(p => p.IsFullyRaised) >= 1, "the gate left every lane open");
+            for (int i = 0; i < 3; i++) if (pistons[i].IsFullyOpen) opened.Add(i);
+        }
+        Assert.True(opened.Count >= 2, "the gate never switched its open lane");
+
+        var roller = new GameObject("roller").AddComponent<FactoryBridgeRoller>();
+        roller.Configure(null, 2.4f, 0f, 106f, 128f, 0); // no rotor: placed on its lane, nothing to spin
+        Assert.InRange(roller.transform.position.z, 106f, 128f);
+    }
 }

@@ -74,6 +74,14 @@ public class MenuTests
 
         Play.ToLobby(data);
         Assert.True(Play.Shows("GAMER BOY") && !Play.Shows("JELLY RUNNER"), Headless.ScreenText());
+
+        // A lobby body without an animator keeps its pose.
+        var body = new GameObject("posed body");
+        body.transform.SetPositionAndRotation(new Vector3(1, 2, 3), Quaternion.Euler(0, 40, 0));
+        body.AddComponent<LobbyCharacterMotion>().Initialize(null);
+        Headless.Frame();
+        Assert.Equal(new Vector3(1, 2, 3), body.transform.position);
+        Assert.Equal(Quaternion.Euler(0, 40, 0), body.transform.rotation);
     }
 
     [Fact]
@@ -126,6 +134,7 @@ public class MenuTests
         {
             Play.Click(card);
             Assert.True(Play.Shows(notice), Headless.ScreenText());
+            Assert.True(Shown("button", "LOCAL TRAINING") == null && Shown("button", "BACK") == null, Headless.ScreenText()); // the notice is modal
             Play.Click("OK");
             Assert.True(!Play.Shows(notice) && Play.Shows("CHOOSE A MODE"));
         }

@@ -274,4 +274,38 @@ public class RulesTests
         Assert.True(fire.Sample(3.54f, out _));
         Assert.False(fire.Sample(3.56f, out _));
     }
+
+    // Course 6, Balance Bay: a pusher whose mover has no body is still driven along its timeline.
+    [Fact]
+    public void BalanceBayPusherWithoutBodyStillPushes()
+    {
+        Play.ToLobby();
+        Play.Click("PLAY");
+        Play.Click("LOCAL TRAINING");
+        Play.Until(() => Play.Find<TumbleRush>() && Play.Find<TumbleRush>().RaceStarted, 3f, "the training run");
+        var course = new GameObject("bay").AddComponent<BalanceBayCourse>();
+        course.settings = ScriptableObject.CreateInstance<BalanceBaySettings>();
+        course.platforms = new BalanceBayPlatform[0]; course.checkpoints = new BalanceBayCheckpoint[0];
+        var hazard = new GameObject("pusher").AddComponent<BalanceBayHazard>();
+        hazard.kind = BalanceBayHazard.Mechanism.Pusher;
+        hazard.movers = new[] { new GameObject("head").transform }; hazard.bodies = new Rigidbody[0];
+        course.hazards = new[] { hazard };
+        course.Initialize(Play.Find<TumbleRush>());
+        float most = float.NegativeInfinity;
+        for (int f = 0; f < 270; f++) { Headless.Frame(); most = Mathf.Max(most, hazard.movers[0].position.x); }
+        Assert.Equal(hazard.travel, most, 1);
+    }
+
+    // Course 11, Ember Run: a rider in slot 20 or above races without a burn.
+    [Fact]
+    public void EmberRunRiderPastSlot19RacesWithoutBurn()
+    {
+        Headless.Start(Play.NewData());
+        var course = new GameObject("lava").AddComponent<LavaCourse>();
+        var rider = new GameObject("rider").AddComponent<Player>();
+        FrostRacer racer = course.RegisterRider(rider, 20, true);
+        Assert.Equal(20, racer.slot);
+        course.Burn(racer);
+        Assert.False(course.IsBurning(racer));
+    }
 }

@@ -112,7 +112,7 @@ namespace Eltavan.BalanceBay
                 if (hits && shapes != null && i < shapes.Length) SweepShape(shapes[i], mover, position, rotation);
                 // Kinematic bodies are moved through MovePosition so contacts get a velocity.
                 // Movers without a body are teleported.
-                if (physics && bodies[i]) { bodies[i].MovePosition(position); bodies[i].MoveRotation(rotation); }
+                if (physics && bodies != null && i < bodies.Length && bodies[i]) { bodies[i].MovePosition(position); bodies[i].MoveRotation(rotation); }
                 else mover.SetPositionAndRotation(position, rotation);
             }
             if (shaft && kind == Mechanism.Pusher)

@@ -32,7 +32,7 @@ namespace Eltavan.EmberRun
             // An existing LavaBurn is reused and not re-initialized, keeping its first racer and
             // spark material.
             if (!burn) { burn = p.gameObject.AddComponent<LavaBurn>(); burn.Initialize(racer, this, sparkMaterial); }
-            burns[slot] = burn;
+            if (slot < burns.Length) burns[slot] = burn;
             return racer;
         }
         public void RebindRiders(IEnumerable<Player> players) { base.RebindRiders(players); foreach (var racer in racers) RegisterRider(racer.player, racer.slot, racer.automated); }
@@ -89,14 +89,14 @@ namespace Eltavan.EmberRun
                 // Racers rising faster than 0.2 are treated as airborne and are not carried.
                 if (!racer.enabled || racer.finished || racer.player.ApprovalVerticalSpeed > .2f || !racer.Ground(racer.transform.position, out var hill, 1.35f)) continue;
                 // Carry is sampled before the island moves so it matches this frame's step.
-                foreach (var island in islands) if (hill.collider == island.deck) { carries[racer.slot] = island.DeltaAt(Clock); break; }
+                foreach (var island in islands) if (hill.collider == island.deck && racer.slot < carries.Length) { carries[racer.slot] = island.DeltaAt(Clock); break; }
             }
             foreach (var island in islands) island.Pose(Clock);
             // Colliders must match the new island poses before racers are moved against them.
             if (islands.Length > 0) Physics.SyncTransforms();
             // The small downward push keeps the controller pressed onto the deck so grounding
             // holds next frame.
-            foreach (var racer in racers) if (racer.body.enabled && carries[racer.slot].sqrMagnitude > 0f) racer.body.Move(carries[racer.slot] + Vector3.down * .045f);
+            foreach (var racer in racers) if (racer.body.enabled && racer.slot < carries.Length && carries[racer.slot].sqrMagnitude > 0f) racer.body.Move(carries[racer.slot] + Vector3.down * .045f);
         }
         protected override void LateUpdate()
         {

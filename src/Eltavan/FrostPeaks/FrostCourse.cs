@@ -60,7 +60,7 @@ namespace Eltavan.FrostPeaks
         }
         public FrostRacer RegisterRider(Player p, int slot, bool automated)
         {
-            FrostRacer r = p.GetComponent<FrostRacer>() ?? p.gameObject.AddComponent<FrostRacer>();
+            FrostRacer r = p.GetComponent<FrostRacer>(); if (!r) r = p.gameObject.AddComponent<FrostRacer>();
             r.course = this; r.player = p; r.body = p.GetComponent<CharacterController>();
             r.body.skinWidth = 0.045f; r.body.stepOffset = 0.12f;
             r.slot = slot; r.automated = automated;

@@ -221,7 +221,7 @@ namespace Eltavan.OverUnder
                 if (blockedTime > 2.1f && !node.jump) { jump = true; blockedTime = 0.7f; }
             }
 
-            if (grounded && Time.time > jumpReady && jump)
+            if (grounded && Time.time > jumpReady && jump && !passing)
             {
                 rider.jumps++;
                 // Jumps are spaced at least 0.76 s apart.

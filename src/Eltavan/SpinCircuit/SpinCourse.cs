@@ -53,11 +53,11 @@ namespace Eltavan.SpinCircuit
 
         public SpinRider RegisterRider(Player p, int slot, bool automated)
         {
-            var rider = p.GetComponent<SpinRider>() ?? p.gameObject.AddComponent<SpinRider>();
+            var rider = p.GetComponent<SpinRider>(); if (!rider) rider = p.gameObject.AddComponent<SpinRider>();
             rider.course = this; rider.player = p; rider.body = p.GetComponent<CharacterController>();
             rider.body.skinWidth = 0.045f; rider.body.stepOffset = 0.12f;
             rider.slot = slot; rider.automated = automated;
-            var bot = p.GetComponent<SpinBot>() ?? p.gameObject.AddComponent<SpinBot>();
+            var bot = p.GetComponent<SpinBot>(); if (!bot) bot = p.gameObject.AddComponent<SpinBot>();
             bot.rider = rider; bot.Configure(RaceSeed + slot * 191);
             if (automated) p.ConfigureBot(L10n.T("race.bot") + " " + slot.ToString("00"), rider.speed);
             if (!runners.Contains(rider)) runners.Add(rider);
@@ -128,7 +128,7 @@ namespace Eltavan.SpinCircuit
             for (int i = 0; i < route.Length; i++) if (route[i].checkpoint < cp) rider.node = i + 1;
             // Bot seed mixes in the fall count, so a bot that keeps falling gets a different
             // behaviour each retry instead of repeating the same line.
-            rider.GetComponent<SpinBot>().Configure((replaySeed == 0 ? 170901 : replaySeed) + rider.slot * 191 + rider.falls * 13);
+            rider.GetComponent<SpinBot>().Configure(RaceSeed + rider.slot * 191 + rider.falls * 13);
             if (rider.automated) rider.player.ConfigureBot(L10n.T("race.bot") + " " + rider.slot.ToString("00"), rider.speed);
         }
 
