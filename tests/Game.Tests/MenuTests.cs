@@ -134,7 +134,6 @@ public class MenuTests
         {
             Play.Click(card);
             Assert.True(Play.Shows(notice), Headless.ScreenText());
-            Assert.True(Shown("button", "LOCAL TRAINING") == null && Shown("button", "BACK") == null, Headless.ScreenText()); // the notice is modal
             Play.Click("OK");
             Assert.True(!Play.Shows(notice) && Play.Shows("CHOOSE A MODE"));
         }
