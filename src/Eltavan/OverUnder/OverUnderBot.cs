@@ -221,7 +221,8 @@ namespace Eltavan.OverUnder
                 if (blockedTime > 2.1f && !node.jump) { jump = true; blockedTime = 0.7f; }
             }
 
-            if (grounded && Time.time > jumpReady && jump && !passing)
+            if (passing) jump = false;
+            if (grounded && Time.time > jumpReady && jump)
             {
                 rider.jumps++;
                 // Jumps are spaced at least 0.76 s apart.
@@ -229,7 +230,6 @@ namespace Eltavan.OverUnder
                 openSince = -1;
             }
             else jump = false;
-            if (passing) jump = false;
             chosenMove = Vector3.ClampMagnitude(move, 1);
             player.SetAIMove(chosenMove, jump);
         }

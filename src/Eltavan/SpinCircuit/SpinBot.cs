@@ -52,7 +52,7 @@ namespace Eltavan.SpinCircuit {
             // speed.
             bool trap=grounded&&rider.support&&rider.support.kind==SpinMechanism.Kind.Belt&&Vector3.Dot(rider.support.Flow(course.pattern),Vector3.forward)<-rider.speed;
             if(trap){trapExposure+=thinkInterval;if(trapExposure>.45f+(2-skill)*.25f){learnedCounterflow=true;lane=Mathf.Min(pos.x<0?0:2,node.targets.Length-1);
-                    target=node.targets[Mathf.Min(lane,node.targets.Length-1)].position;desired=target-pos;desired.y=0;}}
+                    target=node.targets[lane].position;desired=target-pos;desired.y=0;}}
             else trapExposure=0;
             float distance=desired.magnitude;var direction=desired.normalized;
             if(grounded){
