@@ -74,7 +74,7 @@ public partial class TumbleRush : MonoBehaviour
         }
         // The whole new subtree is recorded so the rebuilt bridge persists with the saved layout.
         if (layoutRecorder != null) layoutRecorder.TrackAdditionalSubtree(bridge.transform);
-        Debug.Log("[Phase05] Final drawbridge: aligned demo leaf, real water gap, traffic signals and a safe waiting deck. Other course transforms preserved.");
+        Debug.Log("Final drawbridge: aligned demo leaf, real water gap, traffic signals and a safe waiting deck. Other course transforms preserved.");
     }
     private void EnsureFactoryPunchGauntlet()
     {
@@ -175,7 +175,7 @@ public partial class TumbleRush : MonoBehaviour
             if (layoutRecorder != null) layoutRecorder.RecordActiveStateOnly(old);
         }
         if (layoutRecorder != null) layoutRecorder.TrackAdditionalSubtree(gauntlet);
-        Debug.Log("[Phase05] Final assembly upgraded: four alternating full-width punches, fixed housings, warning lights and timed crossing windows. Other authored transforms preserved.");
+        Debug.Log("Final assembly upgraded: four alternating full-width punches, fixed housings, warning lights and timed crossing windows. Other authored transforms preserved.");
     }
 
     private Transform FactoryPunchPiece(GameObject prefab, string sourceName,
@@ -197,7 +197,7 @@ public partial class TumbleRush : MonoBehaviour
         // the row stays complete.
         if (!source || !source.sharedMesh)
         {
-            Debug.LogError("[Phase05] Punch mesh missing: " + sourceName);
+            Debug.LogError("Punch mesh missing: " + sourceName);
             return root;
         }
         GameObject child = new GameObject("Demo Kit Mesh");
@@ -305,7 +305,7 @@ public partial class TumbleRush : MonoBehaviour
             removed++;
         }
         if (removed > 0)
-            Debug.Log("[Phase05] Removed " + removed +
+            Debug.Log("Removed " + removed +
                 " obsolete decorative arches without rebuilding the course.");
     }
     private void RemoveLegacyFactoryPipes()
@@ -326,7 +326,7 @@ public partial class TumbleRush : MonoBehaviour
             removed++;
         }
         if (removed > 0)
-            Debug.Log("[Phase05] Removed " + removed +
+            Debug.Log("Removed " + removed +
                 " obsolete long decorative pipes without rebuilding the course.");
     }
     private void RemoveLegacyFactoryPurpleConveyorBar()
@@ -345,7 +345,7 @@ public partial class TumbleRush : MonoBehaviour
             removed++;
         }
         if (removed > 0)
-            Debug.Log("[Phase05] Removed the obsolete purple moving bar from Conveyor Belt B without rebuilding the course.");
+            Debug.Log("Removed the obsolete purple moving bar from Conveyor Belt B without rebuilding the course.");
     }
     private void UpgradeLegacyFactoryHammers()
     {
@@ -386,7 +386,7 @@ public partial class TumbleRush : MonoBehaviour
         }
         else ConfigureFactoryHammer(oldRight.gameObject, new Vector3(0f, 180f, 0f), Mathf.PI);
         if (changed > 0)
-            Debug.Log("[Phase05] Upgraded the press hall to two enlarged, alternating swing hammers without rebuilding the course.");
+            Debug.Log("Upgraded the press hall to two enlarged, alternating swing hammers without rebuilding the course.");
     }
     private void UpgradeLegacyFactoryCrossSpinner()
     {
@@ -420,7 +420,7 @@ public partial class TumbleRush : MonoBehaviour
         }
         if (old) Destroy(old.gameObject);
         FactoryCrossSpinner(new Vector3(0f, 0f, 78f), 88f, 15.8f);
-        Debug.Log("[Phase05] Replaced the undersized centre spinner with a low, full-width cross turnstile without rebuilding the course (" + removed + " legacy parts removed).");
+        Debug.Log("Replaced the undersized centre spinner with a low, full-width cross turnstile without rebuilding the course (" + removed + " legacy parts removed).");
     }
     private void UpgradeLegacyFactoryLanePistons()
     {
@@ -453,7 +453,7 @@ public partial class TumbleRush : MonoBehaviour
                     .AddComponent<FactoryLanePistonGateController>();
             oldController.Configure(oldPistons);
             factoryLanePistonsUpgraded = true;
-            Debug.Log("[Phase05] Coordinated the existing lane pistons: two block, one opens, with rapid random switching.");
+            Debug.Log("Coordinated the existing lane pistons: two block, one opens, with rapid random switching.");
             return;
         }
 
@@ -475,7 +475,7 @@ public partial class TumbleRush : MonoBehaviour
             removed++;
         }
         FactoryLanePistonGate(fallback);
-        Debug.Log("[Phase05] Replaced the decorative rotary drum with three alternating lane pistons without rebuilding the course (" + removed + " obsolete roots removed).");
+        Debug.Log("Replaced the decorative rotary drum with three alternating lane pistons without rebuilding the course (" + removed + " obsolete roots removed).");
     }
     private void UpgradeLegacyFactoryWindCorridor()
     {
@@ -503,13 +503,13 @@ public partial class TumbleRush : MonoBehaviour
             factoryWindCorridorUpgraded = true;
             Destroy(kitGroup.gameObject);
             FactoryWindCorridor();
-            Debug.Log("[Phase05] Oriented both intake fans toward their lanes and synchronized their rotors with the gusts.");
+            Debug.Log("Oriented both intake fans toward their lanes and synchronized their rotors with the gusts.");
             return;
         }
         if (factoryWindCorridorUpgraded) return;
         factoryWindCorridorUpgraded = true;
         FactoryWindCorridor();
-        Debug.Log("[Phase05] Added the alternating, telegraphed intake wind corridor without rebuilding the course.");
+        Debug.Log("Added the alternating, telegraphed intake wind corridor without rebuilding the course.");
     }
     private void UpgradeLegacyFactoryBridgeRollers()
     {
@@ -541,7 +541,7 @@ public partial class TumbleRush : MonoBehaviour
             else FactoryBridgeRoller(i, root);
             upgraded++;
         }
-        Debug.Log("[Phase05] Upgraded " + upgraded + " bridge rollers in place: full-lane return travel, alternating phases and slow/medium/fast speeds.");
+        Debug.Log("Upgraded " + upgraded + " bridge rollers in place: full-lane return travel, alternating phases and slow/medium/fast speeds.");
     }
     private void BuildCourse()
     {

@@ -216,7 +216,7 @@ public partial class TumbleRush : MonoBehaviour
             layoutRecorder?.RecordManualTransform(oldRecoveredFan, true);
         }
         layoutRecorder?.TrackAdditionalSubtree(group.transform);
-        Debug.Log("[Phase05] Reactor: two stationary fan housings, alternating signalled crosswinds; other course edits preserved.");
+        Debug.Log("Reactor: two stationary fan housings, alternating signalled crosswinds; other course edits preserved.");
     }
     void BuildReactorCrosswind(Transform group, string side, float x, float z, float deckWidth, float phase)
     {
@@ -367,7 +367,7 @@ public partial class TumbleRush : MonoBehaviour
         }
         EnsureFactoryLaunchReadability(group);
         layoutRecorder?.TrackAdditionalSubtree(group);
-        Debug.Log("[Phase05] Launch chamber: three aligned timed pads, two ready / one charging; existing turbines and other course edits preserved.");
+        Debug.Log("Launch chamber: three aligned timed pads, two ready / one charging; existing turbines and other course edits preserved.");
     }
 
     /// <summary>

@@ -398,7 +398,7 @@ public partial class TumbleRush : MonoBehaviour
         GameObject prefab = Resources.Load<GameObject>("ObstacleCourseKit/Phase5/" + prefabName);
         if (!prefab)
         {
-            Debug.LogWarning("[Phase05] Recovered prefab not found: " + prefabName);
+            Debug.LogWarning("Recovered prefab not found: " + prefabName);
             return null;
         }
 
@@ -563,7 +563,7 @@ public partial class TumbleRush : MonoBehaviour
         if (!body) body = hammer.AddComponent<Rigidbody>();
         if (!body)
         {
-            Debug.LogError("[Phase05] Could not create the kinematic body for " + hammer.name + ".");
+            Debug.LogError("Could not create the kinematic body for " + hammer.name + ".");
             return;
         }
         // Kinematic and interpolated so the swing script drives the hammer, pushes racers and
