@@ -31,10 +31,10 @@ public partial class TumbleRush : MonoBehaviour {
             // Each z band on course 0 snaps back to a fixed respawn z. For example, z 50 falls in
             // the 43 band and respawns at 48. A racer that has not yet reached 7 returns to its
             // own start if it has one.
-            float centre=z>=111f?113f:z>=83f?87.35f:z>=59f?58.7f:z>=43f?48f:z>=30f?35.5f:z>=7f?CompletionDelay:-20.5f;
+            float centre=z>=111f?113f:z>=83f?87.35f:z>=59f?58.7f:z>=43f?48f:z>=30f?35.5f:z>=7f?10f:-20.5f;
             // The x clamp is wider on the later, wider sections. The band is chosen by the snapped
             // z, not the racer's current z.
-            return new Vector3(centre>=83f?Mathf.Clamp(racer.transform.position.x,-10f,CompletionDelay):centre>=43f?Mathf.Clamp(racer.transform.position.x,-12f,12f):Mathf.Clamp(racer.transform.position.x,-3.8f,3.2f),1.55f,centre);
+            return new Vector3(centre>=83f?Mathf.Clamp(racer.transform.position.x,-10f,10f):centre>=43f?Mathf.Clamp(racer.transform.position.x,-12f,12f):Mathf.Clamp(racer.transform.position.x,-3.8f,3.2f),1.55f,centre);
         }
         if(courseIndex==4) {
             // On course 4, z 150 maps to 149 and anything under 8 maps to 0.
