@@ -73,7 +73,7 @@ public partial class TumbleRush : MonoBehaviour
     }
 
     public TidalTrailCourse TidalTrail => tidalTrail;
-    private bool IsTidalTrail => !tutorialMode && courseIndex==5;
+    private bool IsTidalTrail => !tutorialMode && courseIndex==TidalTrailCourseIndex;
 
     private void BuildTidalTrail() {
         GameObject prefab=Resources.Load<GameObject>("TidalTrail/TidalTrailCourse");
@@ -168,7 +168,7 @@ public partial class TumbleRush : MonoBehaviour
         GUIStyle body = new GUIStyle(big) { fontSize = 17, normal = { textColor = Color.white }, wordWrap = true };
         // Course 5 is the Tidal Trail index, matching IsTidalTrail.
         GUI.Label(new Rect(panel.x + 24f, panel.y + 87f, width - 48f, 60f),
-            L10n.T(OfflineCourseCatalog.TitleKey(5)) + "\n" + TidalTrailText.T("quota") + "  " + placements.Count + "/" + tidalTrail.settings.Quota, body);
+            L10n.T(OfflineCourseCatalog.TitleKey(TidalTrailCourseIndex)) + "\n" + TidalTrailText.T("quota") + "  " + placements.Count + "/" + tidalTrail.settings.Quota, body);
         GUIStyle btn = new GUIStyle(GUI.skin.button) { fontSize = 19, fontStyle = FontStyle.Bold };
         if (GUI.Button(new Rect(panel.x + 30f, panel.y + height - 135f, width - 60f, 48f), TidalTrailText.T("again"), btn)) RestartCurrentMode();
         if (GUI.Button(new Rect(panel.x + 30f, panel.y + height - 77f, width - 60f, 48f), TidalTrailText.T("lobby"), btn)) ReturnToMenu();

@@ -556,7 +556,7 @@ public partial class TumbleRush : MonoBehaviour
             case 2: BuildSpinnerHarbor(); break;
             case 3: BuildTurboTiles(); break;
             case 4: BuildPipeworkFactory(); break;
-            case 5: BuildTidalTrail(); break;
+            case TidalTrailCourseIndex: BuildTidalTrail(); break;
             case 6: BuildBalanceBay(); break;
             case 7: BuildJungleRoll(); break;
             case 8: BuildOverUnder(); break;
