@@ -94,8 +94,8 @@ public partial class TumbleRush : MonoBehaviour
         // spawn indexes start at 1 because the human holds 0.
         for (int i=0;i<tidalTrail.settings.PlayerCount-1;i++) {
             GameObject bot=new GameObject("Bot "+(i+1).ToString("00")); bot.transform.SetParent(worldRoot);
-            Vector3 s=tidalTrail.Spawn(i+1); bot.transform.position=s;
-            Player racer=bot.AddComponent<Player>();string[] runners={"cartoon-boy","tiny-builder","tiny-doctor"};AttachRunnerModel(bot,runners[i%runners.Length]);RegisterRacer(racer,s);
+            Vector3 spawn=tidalTrail.Spawn(i+1); bot.transform.position=spawn;
+            Player racer=bot.AddComponent<Player>();string[] runners={"cartoon-boy","tiny-builder","tiny-doctor"};AttachRunnerModel(bot,runners[i%runners.Length]);RegisterRacer(racer,spawn);
             bot.AddComponent<TidalTrailBrain>().Initialize(tidalTrail,racer,i);
 			tidalTrail.Register(racer);
         }
@@ -339,8 +339,8 @@ public partial class TumbleRush : MonoBehaviour
             return;
         }
         // The tutorial step only moves forward; walking back along z never rewinds it.
-        int c = TutorialStepAt(player.transform.position.z);
-        if (c > tutorialStep) { tutorialStep = c; tutorialChanged = Time.unscaledTime; }
+        int step = TutorialStepAt(player.transform.position.z);
+        if (step > tutorialStep) { tutorialStep = step; tutorialChanged = Time.unscaledTime; }
     }
 
     private void EnsureLayoutRecorder() {
