@@ -492,13 +492,13 @@ public partial class TumbleRush : MonoBehaviour
     private void ConfigureConveyor(GameObject belt, string name,
         Vector3 reverseDirection, float reverseSpeed, Vector2 textureScroll)
     {
-        if (!belt || !TryGetRendererBounds(belt, out Bounds r)) return;
+        if (!belt || !TryGetRendererBounds(belt, out Bounds beltBounds)) return;
 
         // Surfaces sit slightly above the mesh top. The trigger is 2.2 tall and centered 0.92
         // above that surface, so it reaches just below the belt and above a racer standing on it.
-        float bodySurfaceY = r.max.y + .035f;
+        float bodySurfaceY = beltBounds.max.y + .035f;
         // The trigger is a little narrower than the belt, but never under 1 wide.
-        float physicsWidth = Mathf.Max(1f, r.size.x - .07f);
+        float physicsWidth = Mathf.Max(1f, beltBounds.size.x - .07f);
         ConveyorBeltVisual visual = belt.GetComponent<ConveyorBeltVisual>(); if (!visual) visual = belt.AddComponent<ConveyorBeltVisual>();
         visual.Configure(textureScroll);
 
@@ -507,18 +507,18 @@ public partial class TumbleRush : MonoBehaviour
         solid.transform.SetParent(worldRoot);
         ConveyorCollisionSurface surface = solid.AddComponent<ConveyorCollisionSurface>();
         surface.Configure(visual);
-        surface.Fit(r);
+        surface.Fit(beltBounds);
         // Physics is refreshed only after the solid surface is fitted, so the visual can reach the
         // new collider.
         visual.RefreshPhysics();
 
-        GameObject sloped = new GameObject(name + " Physics Area");
-        sloped.transform.SetParent(worldRoot);
-        sloped.transform.position = new Vector3(r.center.x, bodySurfaceY + .92f, r.center.z);
-        BoxCollider trigger = sloped.AddComponent<BoxCollider>();
+        GameObject physicsArea = new GameObject(name + " Physics Area");
+        physicsArea.transform.SetParent(worldRoot);
+        physicsArea.transform.position = new Vector3(beltBounds.center.x, bodySurfaceY + .92f, beltBounds.center.z);
+        BoxCollider trigger = physicsArea.AddComponent<BoxCollider>();
         trigger.isTrigger = true;
-        trigger.size = new Vector3(physicsWidth, 2.2f, Mathf.Max(1, r.size.z));
-        sloped.AddComponent<ConveyorSurface>().Configure(reverseDirection, reverseSpeed);
+        trigger.size = new Vector3(physicsWidth, 2.2f, Mathf.Max(1, beltBounds.size.z));
+        physicsArea.AddComponent<ConveyorSurface>().Configure(reverseDirection, reverseSpeed);
     }
 
     private GameObject FactoryHammer(string instanceName, Vector3 floorPosition,
@@ -636,15 +636,15 @@ public partial class TumbleRush : MonoBehaviour
             string number = (i + 1).ToString("00");
 
             // Floor bezel and aperture stay outside the moving body.
-            GameObject pad = GameObject.CreatePrimitive(PrimitiveType.Cylinder);
-            pad.name = "Lane Piston " + number + " Socket";
-            pad.transform.SetParent(gateRoot.transform, false);
-            pad.transform.localPosition = new Vector3(localX[i], .56f, 0f);
-            pad.transform.localScale = new Vector3(2.7f, .06f, 2.7f);
-            pad.GetComponent<Renderer>().material = Mat(colors[i]);
+            GameObject socket = GameObject.CreatePrimitive(PrimitiveType.Cylinder);
+            socket.name = "Lane Piston " + number + " Socket";
+            socket.transform.SetParent(gateRoot.transform, false);
+            socket.transform.localPosition = new Vector3(localX[i], .56f, 0f);
+            socket.transform.localScale = new Vector3(2.7f, .06f, 2.7f);
+            socket.GetComponent<Renderer>().material = Mat(colors[i]);
             // The socket and aperture lose their colliders, and they are parented to the gate
             // instead of the moving root, so they stay still as floor decoration.
-            Destroy(pad.GetComponent<Collider>());
+            Destroy(socket.GetComponent<Collider>());
 
             GameObject aperture = GameObject.CreatePrimitive(PrimitiveType.Cylinder);
             aperture.name = "Lane Piston " + number + " Aperture";
@@ -658,12 +658,12 @@ public partial class TumbleRush : MonoBehaviour
             root.transform.SetParent(gateRoot.transform, false);
             root.transform.localPosition = new Vector3(localX[i], 0f, 0f);
 
-            GameObject body = GameObject.CreatePrimitive(PrimitiveType.Cylinder);
-            body.name = "Yellow Piston Shaft";
-            body.transform.SetParent(root.transform, false);
-            body.transform.localPosition = new Vector3(0f, 1.28f, 0f);
-            body.transform.localScale = new Vector3(1.2f, .78f, 1.2f);
-            body.GetComponent<Renderer>().material = Mat(Yellow);
+            GameObject shaft = GameObject.CreatePrimitive(PrimitiveType.Cylinder);
+            shaft.name = "Yellow Piston Shaft";
+            shaft.transform.SetParent(root.transform, false);
+            shaft.transform.localPosition = new Vector3(0f, 1.28f, 0f);
+            shaft.transform.localScale = new Vector3(1.2f, .78f, 1.2f);
+            shaft.GetComponent<Renderer>().material = Mat(Yellow);
 
             GameObject head = GameObject.CreatePrimitive(PrimitiveType.Cylinder);
             head.name = "Pink Piston Head";
