@@ -61,9 +61,9 @@ public partial class TumbleRush : MonoBehaviour
             // Destroy is deferred, so the primitive collider still exists this frame. These visual
             // pieces rely on the root capsule for contact.
             Destroy(drum.GetComponent<Collider>());
-            var debugRenderer = drum.GetComponent<Renderer>();
-            if (drumMaterial) debugRenderer.sharedMaterial = drumMaterial;
-            else debugRenderer.material = Mat(Pink);
+            var drumRenderer = drum.GetComponent<Renderer>();
+            if (drumMaterial) drumRenderer.sharedMaterial = drumMaterial;
+            else drumRenderer.material = Mat(Pink);
             // Lane 0 is Pink, lane 1 is Yellow, and any other index is Cyan.
             var accent = laneIndex == 1 ? Yellow : (laneIndex == 0 ? Pink : Cyan);
             var accentMaterial = Mat(accent);
@@ -208,8 +208,8 @@ public partial class TumbleRush : MonoBehaviour
         var oldRecoveredFan = worldRoot.Find("Reactor Fan - Demo Kit");
         if (oldRecoveredFan)
         {
-            var sweep = oldRecoveredFan.GetComponent<Spinner>();
-            if (sweep) sweep.enabled = false;
+            var spinner = oldRecoveredFan.GetComponent<Spinner>();
+            if (spinner) spinner.enabled = false;
             // The old demo fan is hidden, not destroyed, and the recorder marks it as manually
             // changed.
             oldRecoveredFan.gameObject.SetActive(false);
@@ -310,15 +310,15 @@ public partial class TumbleRush : MonoBehaviour
             FactoryWindArrow(approach,"Approach Arrow",new Vector3(-2.1f,.045f,0),1,statusMaterial);
             var label = new GameObject("Lane Number").AddComponent<TextMesh>(); label.transform.SetParent(lane,false); label.transform.localPosition = new Vector3(0,.055f,-3.7f); label.transform.localRotation = Quaternion.Euler(90,0,0); label.text = (i+1).ToString(); label.fontSize=64; label.characterSize=.21f; label.anchor=TextAnchor.MiddleCenter; label.color=Dark;
             var target = new GameObject("Landing Target " + number).transform; target.SetParent(group); target.position = new Vector3(landingBounds.center.x + x, landingBounds.max.y, landingZ);
-            var target_material = Mat(accent); FactoryLaunchRing(target,"Landing Ring",1.35f,.15f,.04f,target_material);
-            var inner_ring = Mat(Color.white); FactoryLaunchRing(target,"Landing Inner Ring",.88f,.055f,.045f,inner_ring);
+            var targetMaterial = Mat(accent); FactoryLaunchRing(target,"Landing Ring",1.35f,.15f,.04f,targetMaterial);
+            var innerRingMaterial = Mat(Color.white); FactoryLaunchRing(target,"Landing Inner Ring",.88f,.055f,.045f,innerRingMaterial);
             var direction = new GameObject("Landing Direction").transform; direction.SetParent(target,false); direction.localRotation = Quaternion.Euler(0,-90,0);
             FactoryWindArrow(direction,"Continue Forward",new Vector3(0,.05f,0),1,Mat(Dark));
             // The trigger box is 2.7 square, matching the pad footprint.
             var safety = lane.gameObject.AddComponent<BoxCollider>(); safety.isTrigger=true; safety.center=new Vector3(0,1.35f,0); safety.size=new Vector3(2.7f,2.8f,2.7f);
             // Each lane gets its own status material, so FactoryLaunchPad can colour each pad
             // independently.
-            var manager = lane.gameObject.AddComponent<FactoryLaunchPad>(); manager.Configure(i,target,statusMaterial,ventBounds.min.z); pads[i] = manager;
+            var launchPad = lane.gameObject.AddComponent<FactoryLaunchPad>(); launchPad.Configure(i,target,statusMaterial,ventBounds.min.z); pads[i] = launchPad;
         }
         // Preserve recovered authored machinery near the chamber.
         foreach (var suffix in new[]{"L","R"})
@@ -377,8 +377,8 @@ public partial class TumbleRush : MonoBehaviour
     void EnsureFactoryLaunchReadability(Transform group)
     {
         if (group.Find("Launch Status Readability")) return;
-        var strip = new GameObject("Launch Status Readability").transform;
-        strip.SetParent(group, false);
+        var marker = new GameObject("Launch Status Readability").transform;
+        marker.SetParent(group, false);
         // The readiness marker must read from the approach camera: layer a
         // dark separator ring behind a bright outer rim and a large face.
         foreach (var pad in group.GetComponentsInChildren<FactoryLaunchPad>(true))
@@ -398,11 +398,11 @@ public partial class TumbleRush : MonoBehaviour
         {
             // The name test depends on the supply lines being named "Turbine L Supply Line". Any
             // other LineRenderer under the group is treated as the R line.
-            bool lower = line.name.Contains(" L ");
+            bool leftLine = line.name.Contains(" L ");
             // Index 0 or 2 assumes three pads, found in creation order.
-            var pad = group.GetComponentsInChildren<FactoryLaunchPad>()[lower ? 0 : 2];
+            var pad = group.GetComponentsInChildren<FactoryLaunchPad>()[leftLine ? 0 : 2];
             var padPosition = group.InverseTransformPoint(pad.transform.position);
-            float direction = lower ? -1 : 1;
+            float direction = leftLine ? -1 : 1;
             var turbinePosition = line.GetPosition(0);
             // The line runs through a channel 2.3 beyond the pad centre on the outer side, then
             // ends 1.55 from the centre, at the pad edge.
@@ -443,5 +443,5 @@ public partial class TumbleRush : MonoBehaviour
         ring.AddComponent<MeshFilter>().sharedMesh = mesh; var ringRenderer=ring.AddComponent<MeshRenderer>(); ringRenderer.sharedMaterial=material; ringRenderer.shadowCastingMode=UnityEngine.Rendering.ShadowCastingMode.Off;
     }
 
-    Vector3 VentTarget(Vector3 padPosition) { return new Vector3(padPosition.x, padPosition.y + 1.4f, padPosition.z); }
+    Vector3 VentTarget(Vector3 ventPosition) { return new Vector3(ventPosition.x, ventPosition.y + 1.4f, ventPosition.z); }
 }
