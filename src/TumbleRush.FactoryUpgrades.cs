@@ -16,23 +16,23 @@ public partial class TumbleRush : MonoBehaviour
 
         // Mesh bounds are local-space; transforming all eight corners and encapsulating them gives
         // an axis-aligned world box that stays correct under rotation and non-uniform scale.
-        Bounds lSpace = sourceFilter.sharedMesh.bounds;
+        Bounds localBounds = sourceFilter.sharedMesh.bounds;
         // Seeding with a real corner and zero size avoids encapsulating the origin, which a
         // default Bounds would silently include.
-        Bounds world = new Bounds(assemblyB.TransformPoint(lSpace.min), Vector3.zero);
+        Bounds worldBounds = new Bounds(assemblyB.TransformPoint(localBounds.min), Vector3.zero);
         for (int i = 0; i < 8; i++)
         {
             // Bit 0 picks x, bit 1 picks y, bit 2 picks z, so i from 0 to 7 visits every min/max
             // combination exactly once.
             Vector3 corner = new Vector3(
-                (i & 1) == 0 ? lSpace.min.x : lSpace.max.x,
-                (i & 2) == 0 ? lSpace.min.y : lSpace.max.y,
-                (i & 4) == 0 ? lSpace.min.z : lSpace.max.z);
-            world.Encapsulate(assemblyB.TransformPoint(corner));
+                (i & 1) == 0 ? localBounds.min.x : localBounds.max.x,
+                (i & 2) == 0 ? localBounds.min.y : localBounds.max.y,
+                (i & 4) == 0 ? localBounds.min.z : localBounds.max.z);
+            worldBounds.Encapsulate(assemblyB.TransformPoint(corner));
         }
 
         FactoryDrawbridge bridge = FactoryDrawbridge.Build(
-            worldRoot, world, finishGateZ, structureRenderer.sharedMaterial);
+            worldRoot, worldBounds, finishGateZ, structureRenderer.sharedMaterial);
         // If the bridge cannot be built, nothing is hidden, so the legacy finish stays playable.
         if (!bridge) return;
 
@@ -57,7 +57,7 @@ public partial class TumbleRush : MonoBehaviour
             float z = spinner.transform.position.z;
             // Only spinners within the first 3 units of the assembly's world depth are retired, so
             // the finish spinner at z 218 falls inside while the earlier turnstile does not.
-            if (z < world.min.z || z > world.min.z + 3f) continue;
+            if (z < worldBounds.min.z || z > worldBounds.min.z + 3f) continue;
             spinner.gameObject.SetActive(false);
             if (layoutRecorder != null)
                 layoutRecorder.RecordActiveStateOnly(spinner.transform);
@@ -468,13 +468,13 @@ public partial class TumbleRush : MonoBehaviour
         }
         // The replacement reuses the old group's position when there is one, otherwise the default
         // 103.4 depth.
-        Vector3 fallback = oldGroup ? oldGroup.position : new Vector3(0f, 0f, 103.4f);
+        Vector3 gatePosition = oldGroup ? oldGroup.position : new Vector3(0f, 0f, 103.4f);
         if (oldGroup)
         {
             Destroy(oldGroup.gameObject);
             removed++;
         }
-        FactoryLanePistonGate(fallback);
+        FactoryLanePistonGate(gatePosition);
         Debug.Log("Replaced the decorative rotary drum with three alternating lane pistons without rebuilding the course (" + removed + " obsolete roots removed).");
     }
     private void UpgradeLegacyFactoryWindCorridor()
@@ -533,12 +533,12 @@ public partial class TumbleRush : MonoBehaviour
         int upgraded = 0;
         for (int i = 0; i < 3; i++)
         {
-            Vector3 root = new Vector3(lanes[i], 1.06f, zs[i]);
+            Vector3 position = new Vector3(lanes[i], 1.06f, zs[i]);
             Transform existing = worldRoot.Find("Bridge Roller " + (i + 1).ToString("00") + " - Demo Kit");
             // Existing rollers are configured in place; only missing ones are created, each at its
             // lane x and staggered z.
-            if (existing) ConfigureFactoryBridgeRoller(existing.gameObject, i, root);
-            else FactoryBridgeRoller(i, root);
+            if (existing) ConfigureFactoryBridgeRoller(existing.gameObject, i, position);
+            else FactoryBridgeRoller(i, position);
             upgraded++;
         }
         Debug.Log("Upgraded " + upgraded + " bridge rollers in place: full-lane return travel, alternating phases and slow/medium/fast speeds.");
