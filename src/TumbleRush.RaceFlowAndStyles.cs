@@ -38,12 +38,12 @@ public partial class TumbleRush : MonoBehaviour {
         }
         if(courseIndex==4) {
             // On course 4, z 150 maps to 149 and anything under 8 maps to 0.
-            float foundation=z>=216f?217:z>=194f?197:z>=173f?179:z>=146f?149:z>=126f?130:z>=104f?105:z>=84f?87:z>=68f?70:z>=47f?49:z>=27f?29:z>=8f?9:0;
+            float respawnZ=z>=216f?217:z>=194f?197:z>=173f?179:z>=146f?149:z>=126f?130:z>=104f?105:z>=84f?87:z>=68f?70:z>=47f?49:z>=27f?29:z>=8f?9:0;
             float x=Mathf.Clamp(racer.transform.position.x,-3.2f,3.2f);
             // On the sections from 146 to 173, x snaps to one of three lanes, -2.8, 0 or 2.8, with
             // a dead zone of ±0.9 around the centre.
-            if(foundation>=146f && foundation<173f) x=x<-0.9f?-2.8f:x>0.9f?2.8f:0f;
-            return new Vector3(x,1.55f,foundation);
+            if(respawnZ>=146f && respawnZ<173f) x=x<-0.9f?-2.8f:x>0.9f?2.8f:0f;
+            return new Vector3(x,1.55f,respawnZ);
         }
         float centreZ=z>=89f?90:z>=63f?65:z>=47f?50:z>=31f?34:z>=15f?18:0;
         Vector3 spawn;
@@ -147,8 +147,8 @@ public partial class TumbleRush : MonoBehaviour {
             // weight (0.015) that favours racers nearer the centre line. Ties are broken by name
             // so the order stays stable.
             float distance=Mathf.Abs(finishGateZ-a.transform.position.z)+Mathf.Abs(a.transform.position.x)*0.015f;
-            float other=Mathf.Abs(finishGateZ-b.transform.position.z)+Mathf.Abs(b.transform.position.x)*0.015f;
-            int sorted=distance.CompareTo(other);return sorted!=0?sorted:string.CompareOrdinal(a.RacerName,b.RacerName);
+            float otherDistance=Mathf.Abs(finishGateZ-b.transform.position.z)+Mathf.Abs(b.transform.position.x)*0.015f;
+            int comparison=distance.CompareTo(otherDistance);return comparison!=0?comparison:string.CompareOrdinal(a.RacerName,b.RacerName);
         });
         return result;
     }
