@@ -14,26 +14,26 @@ public partial class TumbleRush : MonoBehaviour
         float w = Mathf.Min(Mathf.Clamp(safe.width * .62f, 520f, 790f), safe.width - 32f), h = 166f;
         float x = safe.x + (safe.width - w) * .5f;
         float y = safe.y + Mathf.Lerp(18f, 38f, revealT);
-        Color ac = TutorialAccents[tutorialStep];
+        Color accent = TutorialAccents[tutorialStep];
         Color old = GUI.color;
         Tint(new Rect(x + 8f, y + 11f, w, h), roundedMask, new Color(0f, 0f, .04f, .48f * revealT));
-        Tint(new Rect(x - 7f, y - 7f, w + 14f, h + 14f), roundedMask, new Color(ac.r, ac.g, ac.b, .12f * revealT));
-        Tint(new Rect(x, y, w, h), roundedMask, new Color(ac.r, ac.g, ac.b, .96f * revealT));
+        Tint(new Rect(x - 7f, y - 7f, w + 14f, h + 14f), roundedMask, new Color(accent.r, accent.g, accent.b, .12f * revealT));
+        Tint(new Rect(x, y, w, h), roundedMask, new Color(accent.r, accent.g, accent.b, .96f * revealT));
         Tint(new Rect(x + 2f, y + 2f, w - 4f, h - 4f), panelFill, new Color(1, 1, 1, revealT));
         // The highlight sweep loops across the top edge of the card and wraps back to the start
         // after w-115 pixels.
         float sweepX = x + 18f + Mathf.Repeat(Time.unscaledTime * 95f, w - 115f);
-        GUI.color = new Color(ac.r, ac.g, ac.b, .55f * revealT);
+        GUI.color = new Color(accent.r, accent.g, accent.b, .55f * revealT);
         GUI.DrawTexture(new Rect(sweepX, y + 3f, 72f, 3f), Texture2D.whiteTexture);
         GUI.color = new Color(Pink.r, Pink.g, Pink.b, .7f * revealT);
         GUI.DrawTexture(new Rect(x + w - 118f, y + 18f, 76f, 5f), Texture2D.whiteTexture);
         GUI.color = new Color(Yellow.r, Yellow.g, Yellow.b, .82f * revealT);
         GUI.DrawTexture(new Rect(x + w - 82f, y + 28f, 40f, 4f), Texture2D.whiteTexture);
         Tint(new Rect(x + 23f, y + 37f, 58f, 58f), roundedMask, new Color(0f, 0f, .04f, .42f * revealT));
-        Tint(new Rect(x + 20f, y + 34f, 58f, 58f), roundedMask, new Color(ac.r, ac.g, ac.b, revealT));
+        Tint(new Rect(x + 20f, y + 34f, 58f, 58f), roundedMask, new Color(accent.r, accent.g, accent.b, revealT));
         GUI.color = new Color(1, 1, 1, revealT); GUI.Label(new Rect(x + 20f, y + 34f, 58f, 58f), (tutorialStep + 1).ToString("00"), tutorialNumber);
         float guideX = x + 98f;
-        GUI.color = new Color(ac.r, ac.g, ac.b, revealT);
+        GUI.color = new Color(accent.r, accent.g, accent.b, revealT);
         GUI.Label(new Rect(guideX, y + 12f, w - 220f, 24f), L10n.T("tutorial.guide") + "  •  " + (tutorialStep + 1) + " " + L10n.T("tutorial.of") + " " + TutorialTitleKeys.Length, tutorialSmall);
         GUI.color = new Color(1, 1, 1, revealT);
         GUI.Label(new Rect(guideX, y + 34f, w - 135f, 38f), L10n.T(TutorialTitleKeys[tutorialStep]), tutorialTitle);
@@ -43,20 +43,20 @@ public partial class TumbleRush : MonoBehaviour
         {
             // Only entries with the key. or mobile. prefixes are looked up as translations. Any
             // other entry is shown as it is written.
-            string k = raw.StartsWith("key.") || raw.StartsWith("mobile.") ? L10n.T(raw) : raw;
+            string keyText = raw.StartsWith("key.") || raw.StartsWith("mobile.") ? L10n.T(raw) : raw;
             // Each key cap fits its text plus 28 pixels of padding, kept between 45 and 150 wide.
-            float kw = Mathf.Clamp(tutorialKey.CalcSize(new GUIContent(k)).x + 28f, 45f, 150f);
+            float kw = Mathf.Clamp(tutorialKey.CalcSize(new GUIContent(keyText)).x + 28f, 45f, 150f);
             Tint(new Rect(kx + 3f, ky + 4f, kw, 37f), roundedMask, new Color(0, 0, .03f, .55f * revealT));
-            Tint(new Rect(kx, ky, kw, 37f), roundedMask, new Color(ac.r, ac.g, ac.b, .9f * revealT));
+            Tint(new Rect(kx, ky, kw, 37f), roundedMask, new Color(accent.r, accent.g, accent.b, .9f * revealT));
             Tint(new Rect(kx + 2f, ky + 2f, kw - 4f, 33f), keyFill, new Color(1, 1, 1, revealT));
-            GUI.color = new Color(1, 1, 1, revealT); GUI.Label(new Rect(kx, ky, kw, 35f), k, tutorialKey); kx += kw + 9f;
+            GUI.color = new Color(1, 1, 1, revealT); GUI.Label(new Rect(kx, ky, kw, 35f), keyText, tutorialKey); kx += kw + 9f;
         }
         // The progress dots, one per step, are right-aligned with a 16-pixel pitch. Dots up to and
         // including the current step are shown lit.
         float dotsStart = x + w - 24f - TutorialTitleKeys.Length * 16;
         for (int i = 0; i < TutorialTitleKeys.Length; i++)
         {
-            Color dot = i <= tutorialStep ? ac : new Color(.22f, .3f, .5f, 1f);
+            Color dot = i <= tutorialStep ? accent : new Color(.22f, .3f, .5f, 1f);
             Tint(new Rect(dotsStart + i * 16, y + 132f, 10f, 10f), roundedMask, new Color(dot.r, dot.g, dot.b, (i <= tutorialStep ? .95f : .48f) * revealT));
         }
         GUI.color = old;
@@ -302,19 +302,19 @@ public partial class TumbleRush : MonoBehaviour
     void DrawFinishWaiting(Rect safe)
     {
         if (!waitingForFinishers || won || pauseMenuOpen || !player) return;
-        bool compact = GameInput.TouchMode, short_ = !compact && safe.height < 650f;
+        bool compact = GameInput.TouchMode, shortScreen = !compact && safe.height < 650f;
         float age = Time.unscaledTime - finishWaitingStarted;
         float reveal = Mathf.SmoothStep(0f, 1f, Mathf.Clamp01(age / .32f));
         float prompt = .62f + .18f * (.5f + .5f * Mathf.Sin(age * 3.8f));
-        float w = Mathf.Min(compact ? 680f : short_ ? 500f : 560f, safe.width - 24f), h = compact ? 156f : short_ ? 110f : 128f;
-        float x = safe.x + (safe.width - w) * .5f, y = safe.yMax - h - (compact ? 20 : short_ ? 12 : 18);
+        float w = Mathf.Min(compact ? 680f : shortScreen ? 500f : 560f, safe.width - 24f), h = compact ? 156f : shortScreen ? 110f : 128f;
+        float x = safe.x + (safe.width - w) * .5f, y = safe.yMax - h - (compact ? 20 : shortScreen ? 12 : 18);
 
         Color old = GUI.color;
         Tint(new Rect(x + 6, y + 7, w, h), roundedMask, new Color(0, 0, .025f, .42f * reveal));
         Tint(new Rect(x - 4, y - 4, w + 8, h + 8), roundedMask, new Color(Pink.r, Pink.g, Pink.b, .10f * reveal));
         Tint(new Rect(x, y, w, h), roundedMask, new Color(Cyan.r, Cyan.g, Cyan.b, .82f * reveal));
         Tint(new Rect(x + 3, y + 3, w - 6, h - 6), panelFill, new Color(1, 1, 1, .88f * reveal));
-        float stripeX = compact ? 24f : short_ ? 16f : 20f, stripeY = y + (compact ? 10f : 7f);
+        float stripeX = compact ? 24f : shortScreen ? 16f : 20f, stripeY = y + (compact ? 10f : 7f);
         float stripeW = (w - stripeX * 2f - 14f) / 3f;
         GUI.color = new Color(Cyan.r, Cyan.g, Cyan.b, .9f * reveal); GUI.DrawTexture(new Rect(x + stripeX, stripeY, stripeW, 3), Texture2D.whiteTexture);
         GUI.color = new Color(Yellow.r, Yellow.g, Yellow.b, .9f * reveal); GUI.DrawTexture(new Rect(x + stripeX + stripeW + 7f, stripeY, stripeW, 3), Texture2D.whiteTexture);
@@ -327,12 +327,12 @@ public partial class TumbleRush : MonoBehaviour
         string progress = string.Format(L10n.T("race.waiting_progress"), placements.Count, racers.Count);
         string racerName = spectatedRacer ? spectatedRacer.RacerName.Replace("\n", "  •  ") : "—";
         string racerCount = spectators.Count > 0 ? "  •  " + (Mathf.Max(0, index) + 1) + "/" + spectators.Count : string.Empty;
-        float titleY = y + (compact ? 17f : short_ ? 10f : 13f), titleH = compact ? 30f : short_ ? 22f : 25f;
+        float titleY = y + (compact ? 17f : shortScreen ? 10f : 13f), titleH = compact ? 30f : shortScreen ? 22f : 25f;
         GUI.color = new Color(.92f, .96f, 1f, .94f * reveal);
         GUI.Label(new Rect(x + stripeX, titleY, w - stripeX * 2f, titleH), L10n.T("race.waiting_title") + "  •  " + progress, finishWaitingTitle);
 
-        float actionY = y + (compact ? 52f : short_ ? 36f : 43f), actionH = compact ? 54f : short_ ? 34f : 42f;
-        float arrowW = compact ? 62f : short_ ? 52f : 54f, gap = compact ? 11f : 8f;
+        float actionY = y + (compact ? 52f : shortScreen ? 36f : 43f), actionH = compact ? 54f : shortScreen ? 34f : 42f;
+        float arrowW = compact ? 62f : shortScreen ? 52f : 54f, gap = compact ? 11f : 8f;
         Rect left = new Rect(x + stripeX, actionY, arrowW, actionH), right = new Rect(x + w - stripeX - arrowW, actionY, arrowW, actionH);
         Rect racerPanel = new Rect(left.xMax + gap, actionY, right.x - left.xMax - gap * 2f, actionH);
         Tint(racerPanel, keyFill, new Color(1, 1, 1, .72f * reveal));
@@ -345,7 +345,7 @@ public partial class TumbleRush : MonoBehaviour
         if (GUI.Button(right, compact ? "›" : "›  E", finishWaitingArrow)) CycleSpectator(1);
         GUI.enabled = wasEnabled;
 
-        float hintY = y + (compact ? 114f : short_ ? 75f : 91f), hintH = compact ? 30f : short_ ? 24f : 27f;
+        float hintY = y + (compact ? 114f : shortScreen ? 75f : 91f), hintH = compact ? 30f : shortScreen ? 24f : 27f;
         Rect hintPanel = new Rect(x + stripeX, hintY, w - stripeX * 2f, hintH);
         Tint(hintPanel, keyFill, new Color(.72f, .82f, 1f, .28f * reveal));
         GUI.color = new Color(.9f, .94f, 1f, prompt * reveal);
