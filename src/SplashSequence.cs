@@ -45,24 +45,24 @@ public class SplashSequence : MonoBehaviour
 
         if (t < 3.2f)
         {
-            float a = Fade(t, 0f, .65f, 2.5f, 3.2f);
+            float alpha = Fade(t, 0f, .65f, 2.5f, 3.2f);
             float zoom = 1.035f + .018f * Mathf.Sin(t * 2.8f);
-            DrawImage(studioLogo, a, zoom);
+            DrawImage(studioLogo, alpha, zoom);
             // The scan line repeats every 1.35 units and starts at -0.18 of the height, so it
             // enters from above the screen.
             float sweep = Mathf.Repeat(t * .42f, 1.35f) - .18f;
-            GUI.color = new Color(.1f,.75f,1,a*.14f);
+            GUI.color = new Color(.1f,.75f,1,alpha*.14f);
             GUI.DrawTexture(new Rect(0, Screen.height*sweep, Screen.width, 5), Texture2D.whiteTexture);
         }
         else if (t < 6.2f)
         {
             float local = t - 3.2f;
-            float a = Fade(local, 0f, .5f, 2.25f, 3f);
+            float alpha = Fade(local, 0f, .5f, 2.25f, 3f);
             // Styles are built lazily inside OnGUI because GUI.skin is only valid there; font
             // sizes follow screen height, with minimums.
             if (studioStyle==null) studioStyle=new GUIStyle(GUI.skin.label){fontSize=Mathf.Max(30,Screen.height/15),fontStyle=FontStyle.Bold,alignment=TextAnchor.MiddleCenter,normal={textColor=Color.white}};
             if (presentsStyle==null) presentsStyle=new GUIStyle(studioStyle){fontSize=Mathf.Max(15,Screen.height/35),fontStyle=FontStyle.Normal,normal={textColor=new Color(.35f,.82f,1)}};
-            GUI.color = new Color(1,1,1,a);
+            GUI.color = new Color(1,1,1,alpha);
             float slide = Mathf.Lerp(18f, 0f, Mathf.SmoothStep(0,1,local/.9f));
             float baseY = Screen.height*.5f - 60f + slide;
             GUI.Label(new Rect(0,baseY,Screen.width,75), template.studioName, studioStyle);
@@ -71,7 +71,7 @@ public class SplashSequence : MonoBehaviour
         else
         {
             float local = t - 6.2f;
-            float a = Fade(local, 0f, .65f, 3.25f, 4.2f);
+            float alpha = Fade(local, 0f, .65f, 3.25f, 4.2f);
             float x = Mathf.Clamp01(local / .9f);
             // Back-out easing with overshoot 1.70158: it reaches 1 at x = 1 after passing above 1,
             // so the title briefly grows past full size.
@@ -82,9 +82,9 @@ public class SplashSequence : MonoBehaviour
             float rotation = Mathf.Lerp(-7f,0f,bounceScale) + wobble*2.2f;
 
             float sweep = Mathf.Lerp(-Screen.width, Screen.width*1.15f, Mathf.Clamp01(local/.75f));
-            GUI.color = new Color(1,.1f,.62f,a*.75f); GUI.DrawTexture(new Rect(sweep, Screen.height*.18f,Screen.width*.7f,18),Texture2D.whiteTexture);
-            GUI.color = new Color(.08f,.85f,1,a*.75f); GUI.DrawTexture(new Rect(Screen.width-sweep-Screen.width*.7f, Screen.height*.78f,Screen.width*.7f,14),Texture2D.whiteTexture);
-            DrawImage(gameTitle, a, scale, rotation);
+            GUI.color = new Color(1,.1f,.62f,alpha*.75f); GUI.DrawTexture(new Rect(sweep, Screen.height*.18f,Screen.width*.7f,18),Texture2D.whiteTexture);
+            GUI.color = new Color(.08f,.85f,1,alpha*.75f); GUI.DrawTexture(new Rect(Screen.width-sweep-Screen.width*.7f, Screen.height*.78f,Screen.width*.7f,14),Texture2D.whiteTexture);
+            DrawImage(gameTitle, alpha, scale, rotation);
 
             // The white flash peaks at local 0.82 s and is only visible within 0.16 s on either
             // side.
@@ -95,15 +95,15 @@ public class SplashSequence : MonoBehaviour
                 // Fixed per-index pseudo-random values give each confetti piece a steady size,
                 // speed and start point with no stored state.
                 float r=Mathf.Abs(Mathf.Sin(i*91.73f));
-                float row=Mathf.Repeat(r*Screen.width+local*(70+r*150),Screen.width+60)-30;
-                float col=Mathf.Repeat(Mathf.Abs(Mathf.Sin(i*37.17f))*Screen.height+local*(90+r*100),Screen.height+80)-40;
+                float pieceX=Mathf.Repeat(r*Screen.width+local*(70+r*150),Screen.width+60)-30;
+                float pieceY=Mathf.Repeat(Mathf.Abs(Mathf.Sin(i*37.17f))*Screen.height+local*(90+r*100),Screen.height+80)-40;
                 Color c = i%4==0?new Color(1,.12f,.65f):i%4==1?new Color(.08f,.85f,1):i%4==2?new Color(1,.73f,.08f):new Color(.43f,.25f,1);
-                GUI.color = new Color(c.r,c.g,c.b,a*.9f);
-                Rect rr=new Rect(row,col,8+r*13,5+r*7);
-                GUIUtility.RotateAroundPivot(local*150+i*31, rr.center);
+                GUI.color = new Color(c.r,c.g,c.b,alpha*.9f);
+                Rect piece=new Rect(pieceX,pieceY,8+r*13,5+r*7);
+                GUIUtility.RotateAroundPivot(local*150+i*31, piece.center);
                 // The matrix is reset after every rotated piece, otherwise rotations would add up
                 // across the loop.
-                GUI.DrawTexture(rr,Texture2D.whiteTexture); GUI.matrix=Matrix4x4.identity;
+                GUI.DrawTexture(piece,Texture2D.whiteTexture); GUI.matrix=Matrix4x4.identity;
             }
         }
         GUI.color = oldColor;
