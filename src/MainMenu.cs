@@ -483,10 +483,10 @@ public partial class MainMenu : MonoBehaviour {
         GUI.color = Color.white;
         GUI.DrawTexture(backdrop, lobbyRender, ScaleMode.ScaleToFit, true);
 
-        float width2 = Mathf.Min(compact ? 330 : 405, safe.width * .28f), height2 = compact ? 58 : 72;
-        float left = centerX - width2 / 2f, bottom = safe.yMax - height2 - (compact ? 10 : 20);
-        Rect card = new Rect(left, bottom, width2, height2);
-        GUI.color = new Color(0, 0, .02f, .48f); GUI.Box(new Rect(left + 6, bottom + 7, width2, height2), GUIContent.none, surfaceStyle);
+        float cardWidth = Mathf.Min(compact ? 330 : 405, safe.width * .28f), cardHeight = compact ? 58 : 72;
+        float left = centerX - cardWidth / 2f, bottom = safe.yMax - cardHeight - (compact ? 10 : 20);
+        Rect card = new Rect(left, bottom, cardWidth, cardHeight);
+        GUI.color = new Color(0, 0, .02f, .48f); GUI.Box(new Rect(left + 6, bottom + 7, cardWidth, cardHeight), GUIContent.none, surfaceStyle);
         GUI.color = Color.white; GUI.Box(card, GUIContent.none, panelStyle);
         GUI.color = Cyan; GUI.DrawTexture(new Rect(card.x + 3, card.y + 9, 5, card.height - 18), Texture2D.whiteTexture);
         GUI.color = Color.white;
@@ -577,21 +577,21 @@ public partial class MainMenu : MonoBehaviour {
         GUIStyle note = new GUIStyle(modeBody) { fontSize = compact ? 10 : 13, alignment = TextAnchor.LowerCenter, wordWrap = true, normal = { textColor = new Color(.66f, .8f, .96f) } };
         GUI.Label(new Rect(preview.x + 18, preview.yMax - (compact ? 82 : 103), preview.width - 36, compact ? 70 : 88), L10n.T("profile.local_save"), note);
 
-        float pane = compact ? 16 : 24, pad2 = editor.x + pane; float y = editor.y + (compact ? 13 : 20);
-        GUI.Label(new Rect(pad2, y, editor.width - pane * 2, compact ? 22 : 28), L10n.T("profile.player_name"), settingLabel);
+        float pane = compact ? 16 : 24, paneLeft = editor.x + pane; float y = editor.y + (compact ? 13 : 20);
+        GUI.Label(new Rect(paneLeft, y, editor.width - pane * 2, compact ? 22 : 28), L10n.T("profile.player_name"), settingLabel);
         GUIStyle hint = new GUIStyle(itemStatus) { fontSize = compact ? 10 : 12, alignment = TextAnchor.MiddleRight, normal = { textColor = new Color(.6f, .76f, .92f) } };
-        GUI.Label(new Rect(pad2, y, editor.width - pane * 2, compact ? 22 : 28), L10n.T("profile.name_hint"), hint);
+        GUI.Label(new Rect(paneLeft, y, editor.width - pane * 2, compact ? 22 : 28), L10n.T("profile.name_hint"), hint);
         y += compact ? 27 : 35; float fieldH = compact ? 46 : 58;
         GUIStyle field = new GUIStyle(GUI.skin.textField) { fontSize = compact ? 18 : 23, fontStyle = FontStyle.Bold, alignment = TextAnchor.MiddleLeft,
             padding = new RectOffset(compact ? 15 : 20,compact ? 54 : 64,5,5), border = new RectOffset(20,20,20,20), clipping = TextClipping.Clip };
         field.normal.background = ghostNormal; field.hover.background = ghostHover; field.focused.background = secondaryNormal; field.active.background = secondaryActive;
         field.normal.textColor = field.hover.textColor = field.active.textColor = field.focused.textColor = Color.white;
-        Rect fieldRect = new Rect(pad2, y, editor.width - pane * 2, fieldH);
+        Rect fieldRect = new Rect(paneLeft, y, editor.width - pane * 2, fieldH);
         profileNameDraft = GUI.TextField(fieldRect, profileNameDraft ?? string.Empty, LocalPlayerProfile.MaximumNameLength, field).Replace("\r", string.Empty).Replace("\n", string.Empty);
         GUIStyle check = new GUIStyle(settingLabel) { fontSize = compact ? 11 : 13, alignment = TextAnchor.MiddleRight, normal = { textColor = Cyan } };
         GUI.Label(new Rect(fieldRect.xMax - (compact ? 54 : 64), fieldRect.y, compact ? 42 : 50, fieldH), (profileNameDraft ?? string.Empty).Length + "/" + LocalPlayerProfile.MaximumNameLength, check);
         y = fieldRect.yMax + (compact ? 21 : 34);
-        GUI.Label(new Rect(pad2, y, editor.width - pane * 2, compact ? 23 : 29), L10n.T("profile.choose_avatar"), settingLabel);
+        GUI.Label(new Rect(paneLeft, y, editor.width - pane * 2, compact ? 23 : 29), L10n.T("profile.choose_avatar"), settingLabel);
         float gridTop = y + (compact ? 28 : 37), bottom = editor.yMax - (compact ? 12 : 20), cardGap = compact ? 8 : 12;
         float cardW = (editor.width - pane * 2 - cardGap * 2) / 3, cardH = (bottom - gridTop - cardGap) * .5f;
         for (int i = 0; i < LocalPlayerProfile.AvatarCount; i++)
@@ -1182,8 +1182,8 @@ public partial class MainMenu : MonoBehaviour {
         GUI.color = new Color(.002f,.004f,.025f,.78f); GUI.DrawTexture(new Rect(0,0,Screen.width,Screen.height),Texture2D.whiteTexture);
         GUI.color = new Color(0,0,.02f,.58f); GUI.Box(new Rect(left+10,top+12,width,height),GUIContent.none, panelStyle);
         GUI.color = Color.white; GUI.Box(panel,GUIContent.none,panelStyle); AccentBars(panel,compact);
-        float pad = compact?16:30, top0=top+(compact?21:31), seasonH = compact?90:132;
-        Rect season=new Rect(left+pad,top0,width-pad*2,seasonH);
+        float pad = compact?16:30, seasonTop=top+(compact?21:31), seasonH = compact?90:132;
+        Rect season=new Rect(left+pad,seasonTop,width-pad*2,seasonH);
         GUI.color=new Color(0,0,.02f,.45f); GUI.Box(new Rect(season.x+5,season.y+6,season.width,season.height),GUIContent.none,surfaceStyle);
         GUI.color=Color.white; GUI.Box(season,GUIContent.none,surfaceStyle);
         GUI.color=new Color(.47f,.16f,1,.16f); GUI.Box(new Rect(season.x+3,season.y+3,season.width*.56f-6,season.height-6),GUIContent.none,surfaceStyle);
@@ -1348,8 +1348,8 @@ public partial class MainMenu : MonoBehaviour {
         GUI.Label(new Rect(left+pad,top+(compact?43:72),width-pad*2,compact?22:30),L10n.T("mode.choose_hint"),body);
         float gap=compact?8:14, cardTop=top+(compact?74:122), footerHeight=compact?58:88;
         float cardAreaH=height-footerHeight-(cardTop-top);
-        float height2=compact?cardAreaH:Mathf.Min(390f,cardAreaH), firstTop=cardTop+(cardAreaH-height2)*.5f;
-        float w=(width-pad*2-gap)*.5f, h=(height2-gap)*.5f;
+        float gridHeight=compact?cardAreaH:Mathf.Min(390f,cardAreaH), firstTop=cardTop+(cardAreaH-gridHeight)*.5f;
+        float w=(width-pad*2-gap)*.5f, h=(gridHeight-gap)*.5f;
         Rect bots=new Rect(left+pad,firstTop,w,h), lan=new Rect(left+pad+w+gap,firstTop,w,h);
         Rect online=new Rect(left+pad,firstTop+h+gap,w,h), ranked=new Rect(left+pad+w+gap,firstTop+h+gap,w,h);
         bool playable=template.botRaceDemoAvailable;
@@ -1428,7 +1428,7 @@ public partial class MainMenu : MonoBehaviour {
             GUI.Label(new Rect(card.x+cardPad,topText,card.width-cardPad*2,titleH),name,languageTitle);
             GUI.Label(new Rect(card.x+cardPad,topText+titleH+gapText,card.width-cardPad*2,subH),LocaleTag(language),languageSub);
         }
-        float width2=Mathf.Min(compact?210:270,width-pad*2),height2=compact?40:52;if(GUI.Button(new Rect(left+(width-width2)*.5f,top+height-height2-(compact?7:14),width2,height2),"‹   "+L10n.T("settings.back"),ghostButton)) languagePicker=false;
+        float backWidth=Mathf.Min(compact?210:270,width-pad*2),backHeight=compact?40:52;if(GUI.Button(new Rect(left+(width-backWidth)*.5f,top+height-backHeight-(compact?7:14),backWidth,backHeight),"‹   "+L10n.T("settings.back"),ghostButton)) languagePicker=false;
     }
     void DrawLanguageNotice() {
         GUI.color=new Color(.004f,.007f,.03f,.78f);GUI.DrawTexture(new Rect(0,0,Screen.width,Screen.height),Texture2D.whiteTexture);
