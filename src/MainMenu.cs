@@ -87,23 +87,23 @@ public partial class MainMenu : MonoBehaviour {
         } else PremiumText(new Rect(rect.x + 12 * u, rect.yMax - 32 * u, rect.width - 24 * u, 26 * u), SpinText.T("soon"), 12 * u, MenuMuted, false, TextAnchor.MiddleLeft);
     }
     private void DrawPrizeWheel(Rect rect, float angle) {
-        var r = SpinCatalog.Rewards(spinWheel);
-        int count = r.Count;
+        var rewards = SpinCatalog.Rewards(spinWheel);
+        int count = rewards.Count;
         if (!wheelTextures[(int)spinWheel]) wheelTextures[(int)spinWheel] = MakePrizeWheel(spinWheel);
         GUI.DrawTexture(rect, wheelTextures[(int)spinWheel]);
         for (int i = 0; i < count; i++) {
             float a = (i * 360f / count + angle) * Mathf.Deg2Rad;
             Vector2 p = rect.center + new Vector2(Mathf.Sin(a), -Mathf.Cos(a)) * rect.width * (spinWheel == SpinWheel.Abilities ? .24f : .30f);
             float s = rect.width * .23f; Rect card = new Rect(p.x - s * .5f, p.y - s * .5f, s, s);
-            Color rarity = SpinCatalog.Color(r[i].rarity);
+            Color rarity = SpinCatalog.Color(rewards[i].rarity);
             PremiumDisc(new Rect(card.x - 3, card.y - 3, card.width + 6, card.height + 6), rarity);
             PremiumDisc(card, MenuCard);
-            CharacterDefinition definition = CharacterCatalog.Get(r[i].id);
+            CharacterDefinition definition = CharacterCatalog.Get(rewards[i].id);
             if (definition != null) {
                 Texture2D portrait;
                 if (!characterPortraitCache.TryGetValue(definition.PortraitResourcePath, out portrait)) { portrait = Resources.Load<Texture2D>(definition.PortraitResourcePath); characterPortraitCache[definition.PortraitResourcePath] = portrait; }
                 if (portrait) GUI.DrawTexture(card, portrait, ScaleMode.ScaleToFit);
-            } else DrawAbilitySymbol(card, r[i].id);
+            } else DrawAbilitySymbol(card, rewards[i].id);
         }
         GUIStyle center = new GUIStyle(characterNameStyle) { alignment = TextAnchor.MiddleCenter, fontSize = 20 };
         GUI.Label(new Rect(rect.center.x - 38, rect.center.y - 21, 76, 42), "TR", center);
@@ -456,16 +456,16 @@ public partial class MainMenu : MonoBehaviour {
     }
     private void DrawLobbyTopBar(Rect safe, bool compact) {
         float top = safe.y + (compact ? 9 : 18), height = compact ? 46 : 58;
-        float saveWidth = Mathf.Clamp(safe.width * .115f, GameInput.TouchMode ? 190 : 170, GameInput.TouchMode ? 250 : 210);
+        float languageWidth = Mathf.Clamp(safe.width * .115f, GameInput.TouchMode ? 190 : 170, GameInput.TouchMode ? 250 : 210);
         float currencyWidth = Mathf.Clamp(safe.width * .095f, GameInput.TouchMode ? 175 : 138, GameInput.TouchMode ? 230 : 170);
-        float gap = compact ? 7 : 10, x = safe.xMax - saveWidth - (compact ? 10 : 20);
-        Rect save = new Rect(x, top, saveWidth, height);
-        Rect gems = new Rect(save.x - currencyWidth - gap, top, currencyWidth, height);
+        float gap = compact ? 7 : 10, x = safe.xMax - languageWidth - (compact ? 10 : 20);
+        Rect languageButton = new Rect(x, top, languageWidth, height);
+        Rect gems = new Rect(languageButton.x - currencyWidth - gap, top, currencyWidth, height);
         Rect coins = new Rect(gems.x - currencyWidth - gap, top, currencyWidth, height);
         DrawWalletCard(coins, L10n.T("lobby.coins"), LocalCharacterInventory.Coins.ToString("N0"), Yellow);
         DrawWalletCard(gems, L10n.T("lobby.gems"), "50", Pink);
         GUI.color = Color.white;
-        if (GUI.Button(save, "LANG  ·  " + LanguageCode(L10n.Selection), quickButton))
+        if (GUI.Button(languageButton, "LANG  ·  " + LanguageCode(L10n.Selection), quickButton))
             languagePicker = true;
     }
     private void DrawLobbyCharacter(float t) {
@@ -1127,9 +1127,9 @@ public partial class MainMenu : MonoBehaviour {
         GUI.color = accent; GUI.DrawTexture(new Rect(card.x + 10, card.y + 3, card.width - 20, 4), Texture2D.whiteTexture);
         GUI.DrawTexture(new Rect(card.x + 3, card.y + 13, 4, card.height - 26), Texture2D.whiteTexture);
         float pad = card.width < 155 ? 8 : 12, chipH = card.height < 190 ? 22 : 27;
-        GUIStyle level_s = new GUIStyle(itemStatus) { fontSize = card.width < 155 ? 10 : itemStatus.fontSize, alignment = TextAnchor.MiddleLeft, normal = { textColor = accent } };
+        GUIStyle levelStyle = new GUIStyle(itemStatus) { fontSize = card.width < 155 ? 10 : itemStatus.fontSize, alignment = TextAnchor.MiddleLeft, normal = { textColor = accent } };
         GUIStyle state = new GUIStyle(itemStatus) { fontSize = card.width < 155 ? 9 : Mathf.Max(10, itemStatus.fontSize-1), alignment = TextAnchor.MiddleRight, normal = { textColor = new Color(.64f,.73f,.91f) } };
-        GUI.color = Color.white; GUI.Label(new Rect(card.x + pad, card.y + 8, card.width - pad * 2, chipH), L10n.T("pass.level") + " " + level, level_s);
+        GUI.color = Color.white; GUI.Label(new Rect(card.x + pad, card.y + 8, card.width - pad * 2, chipH), L10n.T("pass.level") + " " + level, levelStyle);
         GUI.Label(new Rect(card.x + pad, card.y + 8, card.width - pad * 2, chipH), premium ? L10n.T("pass.status.preview") : L10n.T("pass.status.locked"), state);
         string[] glyphs = { "●", "◆", "〽", "☺", "★" }; int glyph = rewardKey == "pass.reward.coins" ? 0 : rewardKey == "pass.reward.gems" ? 1 : rewardKey == "pass.reward.trail" ? 2 : rewardKey == "pass.reward.emote" ? 3 : 4;
         float iconTop = card.y + chipH + (card.height < 190 ? 10 : 15);
@@ -1206,13 +1206,13 @@ public partial class MainMenu : MonoBehaviour {
         GUI.Label(new Rect(level.x+4,level.y+(compact?11:17),level.width-8,level.height-(compact?12:18)),"01",count);
         Rect timer=new Rect(rightX,season.y+(compact?7:11),Mathf.Max(80,level.x-rightX-(compact?8:13)),chipH);
         GUI.color=new Color(Yellow.r,Yellow.g,Yellow.b,.16f); GUI.Box(timer,GUIContent.none,surfaceStyle);
-        GUIStyle final=new GUIStyle(itemStatus){fontSize=compact?9:12,alignment=TextAnchor.MiddleCenter,normal={textColor=Yellow}};
-        GUI.color=Color.white; GUI.Label(timer,L10n.T("pass.ends_in"),final);
+        GUIStyle timerStyle=new GUIStyle(itemStatus){fontSize=compact?9:12,alignment=TextAnchor.MiddleCenter,normal={textColor=Yellow}};
+        GUI.color=Color.white; GUI.Label(timer,L10n.T("pass.ends_in"),timerStyle);
         float progressTop=season.y+(compact?35:49);
-        GUIStyle left_text=new GUIStyle(itemStatus){fontSize=compact?9:12,alignment=TextAnchor.MiddleLeft,normal={textColor=Cyan}};
-        GUI.Label(new Rect(rightX,progressTop,Mathf.Max(80,level.x-rightX-(compact?8:13)),compact?16:21),L10n.T("pass.xp"),left_text);
-        GUIStyle right_text=new GUIStyle(itemStatus){fontSize=compact?9:12,alignment=TextAnchor.MiddleRight,normal={textColor=Color.white}};
-        GUI.Label(new Rect(rightX,progressTop,Mathf.Max(80,level.x-rightX-(compact?8:13)),compact?16:21),"0 / 100 XP",right_text);
+        GUIStyle xpLabelStyle=new GUIStyle(itemStatus){fontSize=compact?9:12,alignment=TextAnchor.MiddleLeft,normal={textColor=Cyan}};
+        GUI.Label(new Rect(rightX,progressTop,Mathf.Max(80,level.x-rightX-(compact?8:13)),compact?16:21),L10n.T("pass.xp"),xpLabelStyle);
+        GUIStyle xpValueStyle=new GUIStyle(itemStatus){fontSize=compact?9:12,alignment=TextAnchor.MiddleRight,normal={textColor=Color.white}};
+        GUI.Label(new Rect(rightX,progressTop,Mathf.Max(80,level.x-rightX-(compact?8:13)),compact?16:21),"0 / 100 XP",xpValueStyle);
         Rect bar=new Rect(rightX,progressTop+(compact?18:25),Mathf.Max(80,level.x-rightX-(compact?8:13)),compact?10:13);
         GUI.color=new Color(.06f,.10f,.25f,1); GUI.Box(bar,GUIContent.none,surfaceStyle); GUI.color=Cyan; GUI.DrawTexture(new Rect(bar.x+3,bar.y+3,Mathf.Max(7,(bar.width-6)*.04f),bar.height-6),Texture2D.whiteTexture);
         GUI.color=Color.white;
