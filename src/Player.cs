@@ -668,7 +668,7 @@ public class Player : MonoBehaviour
         bool groundedNow = IsGrounded;
         // This holds the airborne time before this frame's reset, so a landing animation plays
         // only after more than 0.16 s in the air.
-        float groundedTime = airTime;
+        float previousAirTime = airTime;
         airTime = groundedNow ? 0f : airTime + Time.deltaTime;
         UpdateDiveState(groundedNow);
         if (footstepFeedback == null) footstepFeedback = GetComponent<RunnerFootsteps>();
@@ -689,7 +689,7 @@ public class Player : MonoBehaviour
                 if (animator.layerCount > 1) animator.Play("Upper Empty", 1, 0f);
                 idleTimer = 0f; ScheduleIdleGesture();
             }
-            if (groundedNow && !wasGrounded && groundedTime > .16f && !IsDiving && visualMotion != null) visualMotion.PlayLanding();
+            if (groundedNow && !wasGrounded && previousAirTime > .16f && !IsDiving && visualMotion != null) visualMotion.PlayLanding();
             if (dir.sqrMagnitude > .01f) ClearIdleTriggers();
             bool upperIdle = animator.layerCount < 2 ||
                 (!animator.IsInTransition(1) && animator.GetCurrentAnimatorStateInfo(1).IsName("Upper Empty"));
