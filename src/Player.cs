@@ -538,8 +538,8 @@ public class Player : MonoBehaviour
     {
         if (playerControlled && Input.GetKeyDown(KeyCode.R))
         {
-            var g = FindFirstObjectByType<TumbleRush>();
-            if (g != null) g.Respawn(this);
+            var game = FindFirstObjectByType<TumbleRush>();
+            if (game != null) game.Respawn(this);
         }
 
         Vector3 dir = Vector3.zero;
@@ -554,9 +554,9 @@ public class Player : MonoBehaviour
             Camera cam = Camera.main;
             if (cam != null)
             {
-                Vector3 f = cam.transform.forward; f.y = 0; f.Normalize();
-                Vector3 rr = cam.transform.right; rr.y = 0; rr.Normalize();
-                dir = f * raw.z + rr * raw.x;
+                Vector3 forward = cam.transform.forward; forward.y = 0; forward.Normalize();
+                Vector3 right = cam.transform.right; right.y = 0; right.Normalize();
+                dir = forward * raw.z + right * raw.x;
             }
             else dir = raw;
         }
@@ -711,8 +711,8 @@ public class Player : MonoBehaviour
 
         if (transform.position.y < -12f)
         {
-            var g = FindFirstObjectByType<TumbleRush>();
-            if (g != null) g.Respawn(this);
+            var game = FindFirstObjectByType<TumbleRush>();
+            if (game != null) game.Respawn(this);
         }
     }
 
@@ -894,8 +894,8 @@ public class Player : MonoBehaviour
         velocity = conveyorReleaseVelocity;
         if (transform.position.y < -12f)
         {
-            var g = FindFirstObjectByType<TumbleRush>();
-            if (g != null) g.Respawn(this);
+            var game = FindFirstObjectByType<TumbleRush>();
+            if (game != null) game.Respawn(this);
         }
     }
 
