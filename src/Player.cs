@@ -114,11 +114,11 @@ public class Player : MonoBehaviour
         if (diveLanded < 0f) { diveLanded = Time.time; jumpBufferedUntil = -1f; }
         if (Time.time - diveLanded >= diveRecoverySeconds) ResetDive();
     }
-    private Vector3 DiveLocomotion(Vector3 normal)
+    private Vector3 DiveLocomotion(Vector3 horizontalVelocity)
     {
         // While diving, stick input is ignored and this heading alone drives movement. With
         // movement disabled the dive contributes no motion at all.
-        if (!diving) return normal; if (!movementEnabled) return Vector3.zero;
+        if (!diving) return horizontalVelocity; if (!movementEnabled) return Vector3.zero;
         // In the air, speed eases from diveLaunchSpeed (12.4) to 8 over 0.65 s. After landing it
         // slides from 4 to 0 across the recovery window.
         float speed = diveLanded < 0f ? Mathf.Lerp(diveLaunchSpeed, 8f, Mathf.Clamp01((Time.time - diveStarted) / .65f))
@@ -384,9 +384,9 @@ public class Player : MonoBehaviour
         ClearIdleTriggers();
     }
 
-    private Vector3 TidalTrailDropSteering(Vector3 normal)
+    private Vector3 TidalTrailDropSteering(Vector3 horizontalVelocity)
     {
-        if (Time.time >= tidalGripUntil) return normal;
+        if (Time.time >= tidalGripUntil) return horizontalVelocity;
         Vector3 toAnchor = tidalDropAnchor - transform.position; toAnchor.y = 0f;
         // This is the velocity that would reach the anchor in one frame, capped at 10 units/s. It
         // replaces all other horizontal motion during the grip.
@@ -617,18 +617,18 @@ public class Player : MonoBehaviour
 
         Vector3 externalVelocity = grounded && Time.time <= surfaceVelocityUntil ? surfaceVelocity : Vector3.zero;
         Vector3 windMotion = Time.time <= windVelocityUntil ? windVelocity : Vector3.zero;
-        Vector3 normal = DiveLocomotion(dir * (moveSpeed * JungleMoveMultiplier)) + knockback +
+        Vector3 horizontalVelocity = DiveLocomotion(dir * (moveSpeed * JungleMoveMultiplier)) + knockback +
             externalVelocity + windMotion + BalanceBaySlideVelocity() + JungleSlideVelocity() + JungleCrowdDrift();
-        if (TidalTrailDropping) normal = TidalTrailDropSteering(normal);
+        if (TidalTrailDropping) horizontalVelocity = TidalTrailDropSteering(horizontalVelocity);
         if (bridgeWallContact)
         {
-            float inward = Vector3.Dot(normal, bridgeWallNormal);
+            float inward = Vector3.Dot(horizontalVelocity, bridgeWallNormal);
             // Any component of motion pushing into the wall is removed. Motion along the wall or
             // away from it is kept.
-            if (inward < 0f) normal -= bridgeWallNormal * inward;
+            if (inward < 0f) horizontalVelocity -= bridgeWallNormal * inward;
             if (bridgeWallUngrounded)
             {
-                normal += bridgeWallNormal * 3.5f;
+                horizontalVelocity += bridgeWallNormal * 3.5f;
                 if (velocity.y <= 0f) velocity.y = Mathf.Min(velocity.y, -3.5f);
             }
         }
@@ -641,10 +641,10 @@ public class Player : MonoBehaviour
         Vector3 before = transform.position;
         try
         {
-            // Gravity lives only in velocity.y, and normal is horizontal world velocity in units
-            // per second. Both are scaled by deltaTime once, here, so every source added to normal
+            // Gravity lives only in velocity.y, and horizontalVelocity is horizontal world velocity in units
+            // per second. Both are scaled by deltaTime once, here, so every source added to horizontalVelocity
             // must be a velocity, never a per-frame offset.
-            cc.Move((normal + Vector3.up * velocity.y) * Time.deltaTime);
+            cc.Move((horizontalVelocity + Vector3.up * velocity.y) * Time.deltaTime);
         }
         finally { if (surfaceRecovery) cc.stepOffset = previousStepOffset; }
         ResolveTidalTrailContact();
