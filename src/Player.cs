@@ -347,10 +347,10 @@ public class Player : MonoBehaviour
         Vector3 local = tile.transform.InverseTransformPoint(feet);
         MeshCollider collider = tile.solid as MeshCollider;
         if (collider == null || collider.sharedMesh == null) return false;
-        Bounds b = collider.sharedMesh.bounds;
+        Bounds bounds = collider.sharedMesh.bounds;
         // The feet must be within 0.24 local units of the mesh top, and inside its X/Z footprint.
-        return Mathf.Abs(local.y - b.max.y) < .24f && local.x >= b.min.x && local.x <= b.max.x &&
-            local.z >= b.min.z && local.z <= b.max.z;
+        return Mathf.Abs(local.y - bounds.max.y) < .24f && local.x >= bounds.min.x && local.x <= bounds.max.x &&
+            local.z >= bounds.min.z && local.z <= bounds.max.z;
     }
 
     public void BeginTidalTrailDrop(TidalTrailTile tile, float downwardSpeed)
@@ -368,7 +368,7 @@ public class Player : MonoBehaviour
         surfaceVelocityUntil = -1f;
         Vector3 local = tile.transform.InverseTransformPoint(transform.position);
         MeshCollider collider = tile.solid as MeshCollider;
-        Bounds b = collider != null && collider.sharedMesh != null ? collider.sharedMesh.bounds
+        Bounds bounds = collider != null && collider.sharedMesh != null ? collider.sharedMesh.bounds
             : new Bounds(Vector3.zero, new Vector3(3.4f, .5f, 3.4f));
         // The margin is computed in world units and divided by the tile's scale, so the anchor
         // stays one capsule radius plus 0.12 inside the edge in tile-local space. The scale floor
@@ -377,9 +377,9 @@ public class Player : MonoBehaviour
         float marginZ = (cc.radius + cc.skinWidth + .12f) / Mathf.Max(.1f, Mathf.Abs(tile.transform.lossyScale.z));
         // On a tile narrower than the margin, the safe extent is clamped to 0 and the anchor falls
         // on the tile centre.
-        float safeX = Mathf.Max(0f, b.extents.x - marginX), safeZ = Mathf.Max(0f, b.extents.z - marginZ);
-        local.x = Mathf.Clamp(local.x, b.center.x - safeX, b.center.x + safeX);
-        local.z = Mathf.Clamp(local.z, b.center.z - safeZ, b.center.z + safeZ);
+        float safeX = Mathf.Max(0f, bounds.extents.x - marginX), safeZ = Mathf.Max(0f, bounds.extents.z - marginZ);
+        local.x = Mathf.Clamp(local.x, bounds.center.x - safeX, bounds.center.x + safeX);
+        local.z = Mathf.Clamp(local.z, bounds.center.z - safeZ, bounds.center.z + safeZ);
         tidalDropAnchor = tile.transform.TransformPoint(local);
         ClearIdleTriggers();
     }
@@ -818,7 +818,7 @@ public class Player : MonoBehaviour
         }
     }
 
-    public void Teleport(Vector3 p)
+    public void Teleport(Vector3 position)
     {
         ResetDive(); ResetTidalTrailDrop(); ResetBalanceBaySupport(); ResetJungleRollSupport(); bridgeSupport = null; bridgeWallUngrounded = false;
         conveyorEdgeRelease = false; releasingConveyor = null;
@@ -828,7 +828,7 @@ public class Player : MonoBehaviour
         // toggled off for the move. The check just above guarantees the toggle really takes
         // effect.
         cc.enabled = false;
-        transform.position = p;
+        transform.position = position;
         velocity = Vector3.zero; knockback = Vector3.zero;
         surfaceVelocity = Vector3.zero; surfaceVelocityUntil = -1f;
         windVelocity = Vector3.zero; windVelocityUntil = -1f; windBurstReady = 0f;
@@ -899,44 +899,44 @@ public class Player : MonoBehaviour
         }
     }
 
-    private void OnControllerColliderHit(ControllerColliderHit h)
+    private void OnControllerColliderHit(ControllerColliderHit hit)
     {
-        ApplyJungleBodyContact(h);
-        QueueTidalTrailContact(h);
+        ApplyJungleBodyContact(hit);
+        QueueTidalTrailContact(hit);
 
-        FactoryPunchGate punchGate = h.collider.GetComponentInParent<FactoryPunchGate>();
+        FactoryPunchGate punchGate = hit.collider.GetComponentInParent<FactoryPunchGate>();
         // Only the gate's head collider punches. Contact with any other part falls through to the
         // checks below.
-        if (punchGate != null && h.collider == punchGate.HeadCollider)
+        if (punchGate != null && hit.collider == punchGate.HeadCollider)
         {
             punchGate.TryHit(this);
             return;
         }
 
-        AirVent vent = h.collider.GetComponentInParent<AirVent>();
+        AirVent vent = hit.collider.GetComponentInParent<AirVent>();
         if (vent != null && vent.TryLaunch(this)) return;
 
-        ConveyorCollisionSurface conveyorSurface = h.collider.GetComponent<ConveyorCollisionSurface>();
+        ConveyorCollisionSurface conveyorSurface = hit.collider.GetComponent<ConveyorCollisionSurface>();
         ConveyorBeltVisual conveyor = conveyorSurface != null ? conveyorSurface.Owner
-            : h.collider.GetComponentInParent<ConveyorBeltVisual>();
-        if (conveyor != null && conveyor.ShouldReleaseLaterally(transform.position, h.moveDirection,
+            : hit.collider.GetComponentInParent<ConveyorBeltVisual>();
+        if (conveyor != null && conveyor.ShouldReleaseLaterally(transform.position, hit.moveDirection,
             cc.radius + cc.skinWidth))
         {
-            BeginConveyorEdgeRelease(conveyor, h.moveDirection);
+            BeginConveyorEdgeRelease(conveyor, hit.moveDirection);
             return;
         }
 
-        FactoryLanePiston piston = h.collider.GetComponentInParent<FactoryLanePiston>();
+        FactoryLanePiston piston = hit.collider.GetComponentInParent<FactoryLanePiston>();
         bool pistonHazard = piston != null && piston.IsBlocking;
-        bool hazard = h.collider.GetComponentInParent<Spinner>() != null || h.collider.GetComponentInParent<Mover>() != null ||
-                      h.collider.GetComponentInParent<FactorySwingHammer>() != null ||
-                      h.collider.GetComponentInParent<FactoryCrossSpinner>() != null ||
-                      h.collider.GetComponentInParent<FactoryBridgeRoller>() != null || pistonHazard;
+        bool hazard = hit.collider.GetComponentInParent<Spinner>() != null || hit.collider.GetComponentInParent<Mover>() != null ||
+                      hit.collider.GetComponentInParent<FactorySwingHammer>() != null ||
+                      hit.collider.GetComponentInParent<FactoryCrossSpinner>() != null ||
+                      hit.collider.GetComponentInParent<FactoryBridgeRoller>() != null || pistonHazard;
         // Hazard hits repeat at most every 0.24 s, and never against the collider that hit last
         // until the runner moves clear of it.
-        if (!hazard || h.collider == activeObstacle || Time.time < obstacleHitReady) return;
+        if (!hazard || hit.collider == activeObstacle || Time.time < obstacleHitReady) return;
         ResetDive();
-        activeObstacle = h.collider;
+        activeObstacle = hit.collider;
         obstacleHitReady = Time.time + .24f;
         if (pistonHazard)
         {
@@ -950,10 +950,10 @@ public class Player : MonoBehaviour
             return;
         }
         // Use the contact normal when available so steep disc faces still slide the runner off.
-        Vector3 push = h.normal; push.y = 0f;
+        Vector3 push = hit.normal; push.y = 0f;
         // When the contact normal is near-vertical, the push falls back to away from the collider
         // centre, then to straight back.
-        if (push.sqrMagnitude < .01f) { push = transform.position - h.collider.bounds.center; push.y = 0f; }
+        if (push.sqrMagnitude < .01f) { push = transform.position - hit.collider.bounds.center; push.y = 0f; }
         if (push.sqrMagnitude < .01f) push = -transform.forward;
         knockback = push.normalized * 11f;
         velocity.y = Mathf.Max(velocity.y, 4.5f);
