@@ -176,9 +176,9 @@ public sealed class ConveyorBeltVisual : MonoBehaviour
         // For a capsule radius of 0.5 the clearance is 0.6, so release starts within 0.6 of a side
         // edge while moving toward it by more than 0.02.
         float clearance = Mathf.Max(0.1f, capsuleRadius + 0.1f);
-        bool leaving = attemptedMove.x < -0.02f && worldPosition.x <= renderedBounds.min.x + clearance;
+        bool left = attemptedMove.x < -0.02f && worldPosition.x <= renderedBounds.min.x + clearance;
         bool right = attemptedMove.x > 0.02f && worldPosition.x >= renderedBounds.max.x - clearance;
-        return leaving || right;
+        return left || right;
     }
 
     public Vector3 LateralReleaseDirection(Vector3 attemptedMove, Vector3 worldPosition)
