@@ -355,16 +355,16 @@ public sealed class ConveyorBeltVisual : MonoBehaviour
         // A mesh collider that uses the same mesh as its own MeshFilter is preferred. Otherwise
         // the first one that has any mesh is used.
         MeshCollider[] colliders = GetComponentsInChildren<MeshCollider>(true);
-        MeshCollider nonConvexMesh = null;
+        MeshCollider firstWithMesh = null;
         for (int i = 0; i < colliders.Length; i++)
         {
             MeshCollider candidate = colliders[i];
             if (!candidate || !candidate.sharedMesh) continue;
-            if (!nonConvexMesh) nonConvexMesh = candidate;
+            if (!firstWithMesh) firstWithMesh = candidate;
             MeshFilter filter = candidate.GetComponent<MeshFilter>();
             if (filter && filter.sharedMesh == candidate.sharedMesh) return candidate;
         }
-        return nonConvexMesh;
+        return firstWithMesh;
     }
 
     private bool TryGetRenderedBounds(out Bounds bounds)
