@@ -54,18 +54,18 @@ public sealed class ConveyorCollisionSurface : MonoBehaviour
         transform.localRotation = Quaternion.identity;
         transform.localScale = Vector3.one;
 
-        float foot = bounds.max.y + SurfaceClearance;
-        float apex = Mathf.Lerp(bounds.min.y, bounds.max.y, EndHeight01) + SurfaceClearance;
+        float beltTop = bounds.max.y + SurfaceClearance;
+        float endTop = Mathf.Lerp(bounds.min.y, bounds.max.y, EndHeight01) + SurfaceClearance;
         // The bottom face is pushed below the belt so the hull has depth even for a flat belt.
         float subfloor = bounds.min.y - 0.04f;
         float roll = Mathf.Max(0.08f, bounds.size.z * RollLength01);
         float minX = bounds.min.x + FootprintMargin;
         float maxX = bounds.max.x - FootprintMargin;
-        // Four rings along z. The two ends sit at apex height and the middle span sits at the belt
+        // Four rings along z. The two ends sit at endTop height and the middle span sits at the belt
         // top, giving a rolled lip. For bounds with y from 0 to 1 and z length 10: roll =
-        // max(0.08, 0.46) = 0.46, foot = 1.018 and apex = 0.568.
+        // max(0.08, 0.46) = 0.46, beltTop = 1.018 and endTop = 0.568.
         float[] z = { bounds.min.z, bounds.min.z + roll, bounds.max.z - roll, bounds.max.z };
-        float[] top = { apex, foot, foot, apex };
+        float[] top = { endTop, beltTop, beltTop, endTop };
         Vector3[] vertices = new Vector3[16];
         for (int ring = 0; ring < 4; ring++)
         {
