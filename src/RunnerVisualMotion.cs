@@ -160,16 +160,16 @@ public class RunnerVisualMotion : MonoBehaviour
                     currentSoleY = renderedSoleY;
                 // Reserve a small allowance for feet that spend much of the
                 // stride closer to the floor than the calibration stance.
-                float targetHalfHeight = supportY - soleContactOffset - currentSoleY;
+                float groundCorrection = supportY - soleContactOffset - currentSoleY;
                 // Shifts the visual so the current sole lands soleContactOffset below the support
                 // surface.
-                transform.position += Vector3.up * targetHalfHeight;
+                transform.position += Vector3.up * groundCorrection;
 
                 // Record the grounded correction as persistent offset state.
                 rootToVisualY = transform.position.y - root.position.y;
                 // Stored so the airborne branch holds the same bounds-centre height relative to
                 // the capsule after leaving the ground.
-                boundsCenterOffsetY = bounds.center.y + targetHalfHeight - root.position.y;
+                boundsCenterOffsetY = bounds.center.y + groundCorrection - root.position.y;
             }
             else
             {
