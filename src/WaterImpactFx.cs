@@ -70,10 +70,10 @@ public class WaterImpactFx : MonoBehaviour
             // Droplets are visual only; removing the primitive collider stops them from hitting
             // players or triggering zones.
             Destroy(droplet.GetComponent<Collider>());
-            Renderer r = droplet.GetComponent<Renderer>();
-            r.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
-            r.receiveShadows = false;
-            if (dropletMaterial) r.sharedMaterial = dropletMaterial;
+            Renderer dropletRenderer = droplet.GetComponent<Renderer>();
+            dropletRenderer.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
+            dropletRenderer.receiveShadows = false;
+            if (dropletMaterial) dropletRenderer.sharedMaterial = dropletMaterial;
             WaterDropletFx fx = droplet.AddComponent<WaterDropletFx>();
             float speed = Random.Range(1.15f, 2.5f);
             // Horizontal velocity follows the same angle as the offset, so droplets fly outward
