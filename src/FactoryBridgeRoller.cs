@@ -69,10 +69,10 @@ public sealed class FactoryBridgeRoller : MonoBehaviour
 
     private void ApplyTravel(float clock, bool immediate)
     {
-        // Despite the name, this is the travel length, floored at 0.01 to avoid dividing by zero.
-        float travelByFixedUpdate = Mathf.Max(0.01f, travelEndZ - travelStartZ);
+        // The travel length, floored at 0.01 to avoid dividing by zero.
+        float travelLength = Mathf.Max(0.01f, travelEndZ - travelStartZ);
         // E.g. a 21.9 m lane at 2.4 m/s covers one leg in about 9.1 s.
-        float cycle = Mathf.Repeat(clock * travelSpeed / travelByFixedUpdate + travelPhase, 2f);
+        float cycle = Mathf.Repeat(clock * travelSpeed / travelLength + travelPhase, 2f);
         // Triangle wave: 0 to 1 to 0 over a cycle of 2.
         float distance = 1f - Mathf.Abs(cycle - 1f);
         Vector3 next = new Vector3(lanePosition.x, lanePosition.y, Mathf.Lerp(travelStartZ, travelEndZ, distance));
