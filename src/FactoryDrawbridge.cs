@@ -59,7 +59,7 @@ public sealed class FactoryDrawbridge : MonoBehaviour
         Vector3 normal = leaf.up;
         // If the deck normal lies within 38 degrees of vertical, the tilt is still walkable, so
         // the contact is left to normal ground handling.
-        if (Vector3.Dot(normal, Vector3.up) > Mathf.Cos(38f * Mathf.Deg2Rad)) return false;
+        if (Vector3.Dot(normal, Vector3.up) > Mathf.Cos(WalkableAngle * Mathf.Deg2Rad)) return false;
         Vector3 lossy = controller.transform.lossyScale;
         // The radius uses the larger horizontal scale and the height uses the vertical scale, so
         // the probe matches the scaled capsule.
