@@ -284,7 +284,7 @@ public sealed class FactoryDrawbridge : MonoBehaviour
             pivot.transform.localRotation = Quaternion.Euler(0, 0, 90);
             pivot.transform.localScale = new Vector3(0.7f, 0.4f, 0.7f);
             pivot.GetComponent<Renderer>().sharedMaterial = bearing;
-            Block(root, "Signal Post " + direction, new Vector3(direction * (Width * 0.5f + 0.7f), LowerSeconds, -1.9f), new Vector3(0.3f, 1.7f, 0.3f), dark);
+            Block(root, "Signal Post " + direction, new Vector3(direction * (Width * 0.5f + 0.7f), 0.85f, -1.9f), new Vector3(0.3f, 1.7f, 0.3f), dark);
             Block(root, "Signal Housing " + direction, new Vector3(direction * (Width * 0.5f + 0.7f), 1.76f, -1.9f), new Vector3(0.62f, 1.43f, 0.35f), dark);
         }
 
