@@ -245,14 +245,14 @@ public sealed class FactoryDrawbridge : MonoBehaviour
         Transform leaf = new GameObject("Lifting Leaf").transform;
         leaf.SetParent(root, false);
         Transform deckPart = MeshPart(leaf, "Demo Orange Bridge Deck", deck);
-        Bounds set = deck.sharedMesh.bounds;
+        Bounds deckBounds = deck.sharedMesh.bounds;
         deckPart.localRotation = Quaternion.Euler(0, 90, 0);
         // The authored mesh is rescaled and turned 90 degrees so it fits a 7 by 6.8 deck, 0.36
         // units thick.
-        deckPart.localScale = new Vector3(Length / set.size.x, 0.36f / set.size.y, Width / set.size.z);
+        deckPart.localScale = new Vector3(Length / deckBounds.size.x, 0.36f / deckBounds.size.y, Width / deckBounds.size.z);
         // The mesh center is subtracted so the deck spans local z from 0 to 7, with its top
         // surface at y = 0.
-        deckPart.localPosition = new Vector3(0, -0.18f, 3.5f) - deckPart.localRotation * Vector3.Scale(set.center, deckPart.localScale);
+        deckPart.localPosition = new Vector3(0, -0.18f, 3.5f) - deckPart.localRotation * Vector3.Scale(deckBounds.center, deckPart.localScale);
         MeshCollider collider = deckPart.gameObject.AddComponent<MeshCollider>();
         collider.sharedMesh = deck.sharedMesh;
         // The convex setting is what lets a kinematic Rigidbody drive a MeshCollider.
