@@ -46,10 +46,10 @@ public sealed class HexSurvivalBot : MonoBehaviour
         {
             nextDecision = Time.time + 0.12f;
             HexTile current = arena.TileAt(floor, participant.Feet);
-            Vector3 right = target ? target.transform.position - participant.Feet : Vector3.zero; right.y = 0f;
+            Vector3 offset = target ? target.transform.position - participant.Feet : Vector3.zero; offset.y = 0f;
             // A target closer than about 0.67 m (squared 0.45) counts as reached, so the bot picks
             // the next tile instead of circling it.
-            if (!target || target.Floor != floor || target.State != HexTile.TileState.Ready || right.sqrMagnitude < 0.45f) ChooseNext(current, floor);
+            if (!target || target.Floor != floor || target.State != HexTile.TileState.Ready || offset.sqrMagnitude < 0.45f) ChooseNext(current, floor);
         }
 
         Vector3 toTarget = target ? target.transform.position - participant.Feet : arena.transform.position - participant.Feet;
