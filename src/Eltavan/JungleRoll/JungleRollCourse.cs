@@ -1,380 +1,136 @@
+using System;
+using System.Collections.Generic;
 using UnityEngine;
-
 namespace Eltavan.JungleRoll
 {
-    public sealed class JungleRollAssembly : MonoBehaviour
+    [DefaultExecutionOrder(-120)]
+    public sealed class JungleRollCourse:MonoBehaviour
     {
-        public string stableId;
+        public const string Resource = "JungleRoll/JungleRollCourse";
+        public JungleRollSettings settings; public JungleRollRoller[] rollers; public JungleRollObstacle[] obstacles; public JungleRollCheckpoint[] checkpoints; public JungleRollMudRoute[] mudRoutes; public RouteStep[] route;
+        [Serializable]public sealed class RouteStep { public int checkpoint; public JungleRollRoller[] logs; public Transform target; public JungleRollObstacle gate; [Range(0,8)]public float laneWidth=1.4f; }
+        public int contentRevision=1; [field:SerializeField]public bool RoundActive { get; private set; }=true; [field:SerializeField]public int Pattern { get; private set; }=-1; [field:SerializeField]public TumbleRush Owner { get; private set; }
+        public Transform spawnGrid, finishApproach;
+        [SerializeField] List<Player> runners=new List<Player>(); [SerializeField] List<int> reached=new List<int>();
+        public IReadOnlyList<Player> Runners=>runners;
+        public void Initialize(TumbleRush owner){ Owner=owner; var layout=Resources.Load<JungleRollLayout>("JungleRoll/JungleRollLayout"); if(layout)layout.Apply(transform); ResetRound(); }
+        public void Register(Player runner){ if(!runner)return; runner.ConfigureJungleRoll(this); foreach(var other in runners)if(other&&other!=runner)Physics.IgnoreCollision(runner.GetComponent<CharacterController>(),other.GetComponent<CharacterController>(),settings.preventBodyBlocking);
+            if(runners.Contains(runner))return; runners.Add(runner); reached.Add(0); }
+        public int CheckpointOf(Player runner){int i=runners.IndexOf(runner); return i<0||i>=reached.Count?0:reached[i];}
+        /// <summary>
+        /// Slot is clamped to 0..19 and shifted by two, so slot 0 lands in grid cell 2 (middle of
+        /// the first row of five); 18 and 19 wrap to cells 0 and 1.
+        /// </summary>
+        public Vector3 Spawn(int slot){ slot=(Mathf.Clamp(slot,0,19)+2)%20; return spawnGrid.TransformPoint(new Vector3((slot%5-2)*4.6f,1.58f,-(slot/5)*3.25f)); }
+        public Vector3 RespawnPoint(Player runner){int cp=CheckpointOf(runner), slot=Mathf.Max(0,runners.IndexOf(runner)); if(cp==0)return Spawn(slot); Vector3 fallback=default;
+            // Tries up to 28 cells of a 7-wide grid behind the checkpoint, starting at the
+            // runner's own slot; the first candidate is kept as the fallback if every cell is
+            // crowded.
+            for(int tries=0;tries<28;tries++){int offset=(slot+tries)%28; Vector3 candidate=checkpoints[cp].respawn.TransformPoint(new Vector3((offset%7-3)*2.6f,1.58f,-(offset/7)*1.4f)); if(tries==0)fallback=candidate;
+                // A cell is crowded when another runner is within about 1.24 m horizontally (1.55
+                // squared) and within 2 m vertically.
+                bool crowded=false; foreach(Player other in runners)if(other&&other!=runner&&Mathf.Abs(other.transform.position.y-candidate.y)<=2f){Vector3 d=other.transform.position-candidate; d.y=0;if(d.sqrMagnitude<1.55f){crowded=true;break;}}
+                if(!crowded)return candidate;}
+            return fallback; }
+        /// <summary>
+        /// Finishers line up in rows of five beyond the last checkpoint; place 1 maps to slot 0 and
+        /// places past 20 share slot 19.
+        /// </summary>
+        public Vector3 WaitingSpot(int place){int slot=Mathf.Clamp(place-1,0,19); return checkpoints[checkpoints.Length-1].transform.TransformPoint(new Vector3((slot%5-2)*3.3f,1.58f,1+(slot/5)*1.55f));}
+        /// <summary>
+        /// Support needs ground within 1.65 m below whose normal is steeper than about 49 degrees
+        /// from vertical (y &gt; 0.65); triggers are ignored.
+        /// </summary>
+        public bool TrySupport(Player runner,out RaycastHit hit){hit=default; return runner&&runner.JungleRollCanLoad&&Physics.Raycast(runner.transform.position,Vector3.down,out hit,1.65f,~0,QueryTriggerInteraction.Ignore)&&hit.normal.y>.65f;}
+        /// <summary>
+        /// A fixed pattern setting is clamped to 0..2; otherwise the first round picks at random
+        /// and later rounds add 1 or 2 modulo 3, so the pattern always changes between rounds.
+        /// </summary>
+        public void ResetRound(){int old=Pattern;Pattern=settings.pattern>=0?Mathf.Clamp(settings.pattern,0,2):(old<0?UnityEngine.Random.Range(0,3):(old+UnityEngine.Random.Range(1,3))%3);RoundActive=true;for(int i=0;i<rollers.Length;i++)if(rollers[i])rollers[i].ResetPose(settings.RollSpeed((i+Pattern)%3)*(((i+Pattern)%2)==0?1:-1));for(int i=0;i<obstacles.Length;i++)if(obstacles[i])obstacles[i].Bind(this,Pattern*.87f+i*.61f);for(int i=0;i<reached.Count;i++){reached[i]=0;if(runners[i])runners[i].GetComponent<JungleRollBot>()?.ResetBrain();}Physics.SyncTransforms();}
+        public void EndRound(){RoundActive=false;}
+        /// <summary>
+        /// Checkpoints must be reached in order: landing on index 3 after index 1 does nothing
+        /// until index 2 is reached.
+        /// </summary>
+        void FixedUpdate(){ if(!Owner||!Owner.RaceStarted||!RoundActive||Time.timeScale<=0)return; foreach(JungleRollRoller roller in rollers)if(roller)roller.Tick(Time.fixedDeltaTime); for(int i=0;i<runners.Count;i++){Player runner=runners[i]; if(!runner||!runner.MovementEnabled||Owner.HasFinished(runner)||!TrySupport(runner,out RaycastHit hit))continue; var cp=hit.collider.GetComponentInParent<JungleRollCheckpoint>(); if(cp&&cp.index==reached[i]+1)reached[i]=cp.index;} }
+        /// <summary>
+        /// Pushing apart is skipped in ghost mode because runner bodies already ignore each other
+        /// there.
+        /// </summary>
+        void LateUpdate(){ if(!Owner||!Owner.RaceStarted||!RoundActive||Time.timeScale<=0)return; if(!settings.preventBodyBlocking)JungleRollCrowd.Resolve(runners); if(Owner.Elapsed>=settings.TimeLimit)Owner.EndJungleRollRound(); }
     }
-
-    public sealed class JungleRollBot : MonoBehaviour
-    {
-        [SerializeField] JungleRollCourse course;
-        [SerializeField] Player runner;
-        public int index;
-        [SerializeField] int checkpoint = -1, step;
-        [SerializeField] JungleRollRoller chosen;
-        bool crossing, mudExiting;
-        Transform launchStone;
-        JungleRollMudRoute activeMud;
-        CharacterController capsule;
-        float jumpReady, side, nextDecision, desiredMudX;
-        float progressZ, progressAt;
-
-        public int HazardJumps { get; private set; }
-        public int MudReplans { get; private set; }
-        public int BackwardMudCommands { get; private set; }
-        public Vector3 RequestedMove { get; private set; }
-
-        public void Initialize(JungleRollCourse owner, Player racer, int slot)
+    static class JungleRollCrowd{
+        struct ContactPair{public CharacterController a,b;}
+        static readonly List<ContactPair> correctionPairs=new List<ContactPair>(190);
+        static bool resolving;
+        /// <summary>
+        /// Separates overlapping runner capsules with up to eight passes, skipping all work when no
+        /// pair overlaps.
+        /// </summary>
+        public static void Resolve(IReadOnlyList<Player> runners)
         {
-            course = owner;
-            runner = racer;
-            index = slot;
-            Rebind();
-            ResetBrain();
-        }
-
-        public void Rebind()
-        {
-            if (runner && course)
-            {
-                runner.ConfigureBot("BOT " + (index + 1).ToString("00"), course.settings.BotSpeed(index));
-                capsule = runner.GetComponent<CharacterController>();
-            }
-        }
-
-        public void ResetBrain()
-        {
-            checkpoint = -1;
-            chosen = null;
-            crossing = false;
-            jumpReady = 0f;
-            activeMud = null;
-            launchStone = null;
-            RequestedMove = Vector3.zero;
-            runner?.SetAIMove(Vector3.zero, false);
-        }
-
-        void Update()
-        {
-            if (!course || !runner || !course.Owner || !course.Owner.RaceStarted || !course.RoundActive
-                || !runner.MovementEnabled || course.Owner.HasFinished(runner))
-            { runner?.SetAIMove(Vector3.zero, false); return; }
-
-            int c = course.CheckpointOf(runner);
-            if (checkpoint != c)
-            {
-                // A checkpoint change resets all per-section state and the progress tracker.
-                checkpoint = c; step = 0; chosen = null; crossing = false;
-                mudExiting = false; launchStone = null; activeMud = null;
-                nextDecision = 0f; progressZ = float.NegativeInfinity; progressAt = Time.time;
-                while (step < course.route.Length && course.route[step].checkpoint < c) step++;
-                // A step that targets the checkpoint just reached is skipped as already done.
-                if (step < course.route.Length && course.route[step].target
-                    && course.route[step].target.GetComponentInParent<JungleRollCheckpoint>()) step++;
-            }
-            // The two mud sections are crossed along their own routes.
-            if (c == 1 || c == 4)
-            {
-                if (course.mudRoutes != null && course.mudRoutes.Length == 2)
-                {
-                    // Checkpoint 1 uses the first mud route and checkpoint 4 uses the second. This
-                    // path is used only when exactly two routes exist.
-                    MoveThroughMud(course.mudRoutes[c == 1 ? 0 : 1]);
-                    return;
+            if(resolving)return; int count=runners.Count; bool anyOverlap=false;
+            for(int a=0;a<count&&!anyOverlap;a++)for(int b=a+1;b<count;b++)if(TryOverlap(runners[a],runners[b],out _,out _)){anyOverlap=true;break;}
+            if(!anyOverlap)return;
+            // Guards against re-entry while runners are being moved.
+            resolving=true;
+            try{
+                for(int i=0;i<count;i++)for(int j=i+1;j<count;j++){
+                    var a=runners[i]?runners[i].JungleBody:null; var b=runners[j]?runners[j].JungleBody:null;
+                    // Collision between colliding pairs is disabled during correction so moving
+                    // one body does not shove the other; the finally block restores every pair
+                    // recorded here.
+                    if(a&&b&&a.enabled&&b.enabled&&!Physics.GetIgnoreCollision(a,b)){correctionPairs.Add(new ContactPair{a=a,b=b});Physics.IgnoreCollision(a,b,true);}
                 }
-            }
-            if (step >= course.route.Length) { Move(course.finishApproach.position, true); return; }
-
-            var s = course.route[step];
-            if (s.logs != null && s.logs.Length > 0)
-            {
-                if (!chosen)
-                {
-                    int best = 0;
-                    float cost = float.MaxValue;
-                    for (int i = 0; i < s.logs.Length; i++)
-                    {
-                        // The cost is lateral distance plus a bias of 0 to 2.4 from slot, step and
-                        // log, which spreads bots over logs.
-                        float value = Mathf.Abs(transform.position.x - s.logs[i].transform.position.x) + ((index + step + i) % 3) * 1.2f;
-                        foreach (var rival in course.Runners)
-                        {
-                            if (!rival || rival == runner) continue;
-                            var local = s.logs[i].transform.InverseTransformPoint(rival.transform.position);
-                            // Each rival on or within 5 units of a log's ends adds 0.65 to that
-                            // log's cost.
-                            if (Mathf.Abs(local.x) < s.logs[i].radius && Mathf.Abs(local.z) < s.logs[i].length * .5f + 5f)
-                                value += .65f;
-                        }
-                        if (value < cost) { cost = value; best = i; }
+                const int maxPasses=8;
+                for(int pass=0;pass<maxPasses;pass++){
+                    // Pair order alternates between passes and frames so neither end of the list
+                    // is always pushed first.
+                    bool moved=false; bool reverse=((Time.frameCount+pass)&1)!=0;
+                    for(int i=0;i<count;i++)for(int j=i+1;j<count;j++){
+                        int first=reverse?count-1-i:i, second=reverse?count-1-j:j;
+                        Player pairA=runners[first], pairB=runners[second];
+                        if(!TryOverlap(pairA,pairB,out Vector3 aroundA,out float depth))continue;
+                        // Coincident centres get a fixed sideways direction whose sign depends on
+                        // list order, so the two runners move opposite ways.
+                        if(aroundA.sqrMagnitude<.01f)aroundA=Vector3.right*(first<second?1:-1);
+                        // Each push is capped at 0.40 m; when both can move, each takes half.
+                        float correction=Mathf.Min(depth+.006f,.40f);
+                        if(pairA.MovementEnabled&&pairB.MovementEnabled)correction*=.5f;
+                        if(pairA.MovementEnabled)pairA.SeparateJungleBody(-aroundA*correction);
+                        if(pairB.MovementEnabled)pairB.SeparateJungleBody(aroundA*correction);
+                        moved=true;
                     }
-                    chosen = s.logs[best];
-                    crossing = false;
-                    // Alternate offsets so bots do not stack on one line.
-                    side = (index % 2 == 0 ? -1f : 1f) * .7f;
+                    if(!moved)break;
                 }
-                if (runner.JungleSupport == chosen) crossing = true;
-                // While on the log, the bot waits at the point the log gives.
-                if (crossing && chosen.TryWaitPoint(transform.position, out var wait, side)) { Move(wait, false); return; }
-                Vector3 appraoch = chosen.RoutePoint(crossing, side);
-                if (crossing && Distance(appraoch) < 1f) { step++; chosen = null; return; }
-                Move(appraoch, true);
-            }
-            else if (s.gate)
-            {
-                // Gate offsets cycle over four lanes 3.1 apart: -4.65, -1.55, 1.55, 4.65.
-                float offset = (index % 4 - 1.5f) * 3.1f;
-                var goal = s.gate.ExitPoint(offset);
-                Move(goal, true);
-                var local = s.gate.transform.InverseTransformPoint(transform.position);
-                // At rotating beams, the bot jumps when within 2.3 of the gate plane, with a 0.9 s
-                // cooldown.
-                if (s.gate.kind == JungleRollObstacle.Mechanism.RotatingBeams && runner.IsGrounded
-                    && Mathf.Abs(local.z) < 2.3f && Time.time >= jumpReady)
-                { runner.SetAIMove((goal - transform.position).normalized, true); jumpReady = Time.time + .9f; }
-                if (Distance(goal) < 1.1f) step++;
-            }
-            else if (s.target)
-            {
-                // Five lanes spaced half a lane width apart, centred on the target.
-                var target = s.target.position + s.target.right * ((index % 5 - 2) * s.laneWidth * .5f);
-                Move(target, true);
-                if (Distance(target) < 1.15f) { step++; chosen = null; }
+            }finally{
+                foreach(ContactPair pair in correctionPairs)if(pair.a&&pair.b)Physics.IgnoreCollision(pair.a,pair.b,false);
+                correctionPairs.Clear();
+                resolving=false;
             }
         }
-
-        void MoveThroughMud(JungleRollMudRoute route)
+        static bool TryOverlap(Player a,Player b,out Vector3 direction,out float depth)
         {
-            activeMud = route;
-            var local = route.transform.InverseTransformPoint(transform.position);
-            // Stone 4 of the left row marks where the bot commits to a launch.
-            float startZ = route.left[4].localPosition.z;
-            // Progress counts only gains over 0.35 in z; it drives stuck detection.
-            if (local.z > progressZ + .35f) { progressZ = local.z; progressAt = Time.time; }
-            // Slipping back more than 1 behind the start while in mud cancels the exit.
-            if (mudExiting && local.z < startZ - 1f && runner.JungleInMud) { mudExiting = false; launchStone = null; }
-
-            if (mudExiting)
-            {
-                Move(route.exit.position + route.transform.right * Mathf.Clamp(local.x, -7f, 7f), true);
-                return;
-            }
-            if (launchStone)
-            {
-                if (runner.JungleInMud || local.z > launchStone.localPosition.z + 1.7f)
-                {
-                    launchStone = null;
-                }
-                else
-                {
-                    Vector3 origin = route.LaunchPoint(launchStone), originLocal = route.transform.InverseTransformPoint(origin);
-                    // The launch point is never behind the bot, so it does not turn back for it.
-                    originLocal.z = Mathf.Max(local.z, originLocal.z);
-                    origin = route.transform.TransformPoint(originLocal);
-                    Move(origin, false);
-                    // A jump starts only when the bot is within 0.22 of the point, grounded and
-                    // out of mud.
-                    bool ready = Distance(origin) < .22f && runner.IsGrounded && !runner.JungleInMud;
-                    if (ready) { RequestJump((route.exit.position + route.transform.right * local.x - transform.position).normalized, false); mudExiting = true; }
-                    return;
-                }
-            }
-
-            var commitStone = route.Stone(4, local.x < 0 ? -1 : 1);
-            // The bot commits to the stone on its side when within this window and grounded
-            // outside mud.
-            if (local.z > startZ - .9f && local.z < startZ + 1.2f && Mathf.Abs(local.x - commitStone.localPosition.x) < .65f
-                && runner.IsGrounded && !runner.JungleInMud)
-            {
-                launchStone = commitStone;
-                Move(route.LaunchPoint(launchStone), false);
-                return;
-            }
-            if (local.z > startZ - 5.2f && local.z < startZ - .2f)
-            {
-                var target = commitStone.localPosition;
-                // The target is kept at least 0.6 ahead so the approach always moves forward.
-                target.z = Mathf.Max(local.z + .6f, target.z);
-                Move(route.transform.TransformPoint(target), true);
-                return;
-            }
-            if (local.z >= route.ExitZ - .08f)
-            {
-                Vector3 direction = (route.exit.position + route.transform.right * Mathf.Clamp(local.x, -7f, 7f)
-                    - transform.position); direction.y = 0;
-                Move(transform.position + direction.normalized * 4f, false);
-                if (runner.IsGrounded && Time.time >= jumpReady) { RequestJump(direction.normalized, false); mudExiting = true; }
-                return;
-            }
-
-            if (Time.time >= nextDecision)
-            {
-                desiredMudX = ChooseMudLane(route, local);
-                // Re-planning every 0.32 to 0.395 s, varied by slot, keeps bots out of sync.
-                nextDecision = Time.time + .32f + (index % 4) * .025f;
-                // After 2.2 s without progress, the bot shifts 1.8 sideways (clamped to ±8.3) and
-                // holds that lane for 0.65 s.
-                if (Time.time - progressAt > 2.2f)
-                {
-                    // Stuck recovery: step sideways into another lane.
-                    desiredMudX = Mathf.Clamp(local.x + ((index % 2 == 0) ? -1f : 1f) * 1.8f, -8.3f, 8.3f);
-                    nextDecision = Time.time + .65f;
-                    progressAt = Time.time;
-                    MudReplans++;
-                }
-            }
-            float goalZ = Mathf.Min(local.z + 4f, route.ExitZ + .1f);
-            // Before the entry, the bot aims past the entry so it enters straight.
-            if (local.z < route.EntryZ - 1f) goalZ = route.EntryZ + 3f;
-            Move(route.transform.TransformPoint(new Vector3(desiredMudX, .5f, goalZ)), true);
+            direction=Vector3.zero;depth=0;
+            if(!a||!b||(!a.MovementEnabled&&!b.MovementEnabled))return false;
+            var ca=a.JungleBody;var cb=b.JungleBody;
+            if(!ca||!cb||!ca.enabled||!cb.enabled)return false;
+            Vector3 delta=b.transform.TransformPoint(cb.center)-a.transform.TransformPoint(ca.center);
+            float required=ca.radius+cb.radius+.02f;
+            // Vertical gap between the capsules' end spheres; bodies stacked farther apart than
+            // the combined radii plus 0.02 m never count as overlapping.
+            float verticalGap=Mathf.Max(0,Mathf.Abs(delta.y)-(ca.height+cb.height)*.5f+ca.radius+cb.radius);
+            if(verticalGap>=required)return false;
+            delta.y=0;
+            // The planar distance allowed shrinks as the spheres separate vertically, like the leg
+            // of a right triangle whose hypotenuse is the required distance.
+            float planarRequired=Mathf.Sqrt(required*required-verticalGap*verticalGap);
+            if(delta.sqrMagnitude>=planarRequired*planarRequired)return false;
+            float distance=delta.magnitude;
+            depth=planarRequired-distance;
+            if(depth<.005f)return false;
+            direction=distance>.001f?delta/distance:Vector3.zero;
+            return true;
         }
-
-        float ChooseMudLane(JungleRollMudRoute route, Vector3 local)
-        {
-            float bestX = Mathf.Clamp(local.x, -8.3f, 8.3f), bestCost = float.MaxValue;
-            for (int l = 0; l < 5; l++)
-            {
-                // Candidate lanes are offsets 0, -1.5, +1.5, -3 and +3, clamped to ±8.3.
-                float x = Mathf.Clamp(local.x + (l == 0 ? 0 : l == 1 ? -1.5f : l == 2 ? 1.5f : l == 3 ? -3 : 3), -8.3f, 8.3f);
-                var point = route.transform.TransformPoint(new Vector3(x, local.y, local.z + 2f));
-                // Costs favour small lane changes and staying near the centre.
-                float cost = Mathf.Abs(x - local.x) * .18f + Mathf.Abs(x) * .025f;
-                foreach (var rival in course.Runners)
-                {
-                    if (!rival || rival == runner || Mathf.Abs(rival.transform.position.y - point.y) > 2f) continue;
-                    float distance = Vector3.Distance(rival.transform.position, point);
-                    // Rivals within 2.2 of the sample point cost 1.8 per unit of closeness.
-                    if (distance < 2.2f) cost += (2.2f - distance) * 1.8f;
-                }
-                foreach (var obstacle in course.obstacles)
-                {
-                    // Only obstacles near the sampled point are tested.
-                    if (Mathf.Abs(obstacle.transform.InverseTransformPoint(point).z) > 12f) continue;
-                    // Hanging logs weigh about 3 times as much as other obstacles that would touch
-                    // 0.28 s ahead.
-                    if (obstacle.WouldTouchAt(capsule, point, obstacle.Clock + .28f))
-                        cost += obstacle.kind == JungleRollObstacle.Mechanism.HangingLogs ? 3f : 1.1f;
-                }
-                foreach (var stone in route.left)
-                    if (stone.localPosition.z > local.z + .5f && stone.localPosition.z < local.z + 4f && Mathf.Abs(x - stone.localPosition.x) < .8f)
-                        cost -= .18f;
-                foreach (var stone in route.right)
-                    if (stone.localPosition.z > local.z + .5f && stone.localPosition.z < local.z + 4f && Mathf.Abs(x - stone.localPosition.x) < .8f)
-                        cost -= .18f;
-                if (cost < bestCost) { bestCost = cost; bestX = x; }
-            }
-            return bestX;
-        }
-
-        // Samples a few moments ahead along the movement to see whether a nearby rotating beam will reach the bot.
-        bool SweeperApproaching(Vector3 movement)
-        {
-            // Distance covered per second, which gives positions when scaled by the look-ahead
-            // times.
-            float distance = course.settings.BotSpeed(index) * (runner.JungleInMud ? course.settings.mudSpeedMultiplier : 1f);
-            foreach (var obstacle in course.obstacles)
-            {
-                if (obstacle.kind != JungleRollObstacle.Mechanism.RotatingBeams || !obstacle.isActiveAndEnabled) continue;
-                var local = obstacle.transform.InverseTransformPoint(transform.position);
-                if (Mathf.Abs(local.z) > 11f || Mathf.Abs(local.x) > 13f) continue;
-                for (int i = 0; i < 3; i++)
-                {
-                    // Look-ahead times are about 0.22, 0.255 and 0.29 s, shifted slightly by slot.
-                    float t = .22f + i * .035f + (index % 3) * .008f;
-                    if (obstacle.WouldTouchAt(capsule, transform.position + movement * distance * t, obstacle.Clock + t))
-                        return true;
-                }
-            }
-            return false;
-        }
-
-        Vector3 AvoidCrowd(Vector3 direction)
-        {
-            Vector3 lateral = Vector3.Cross(Vector3.up, direction);
-            float steer = 0f;
-            foreach (var rival in course.Runners)
-            {
-                if (!rival || rival == runner || Mathf.Abs(rival.transform.position.y - transform.position.y) > 1.8f) continue;
-                Vector3 offset = rival.transform.position - transform.position;
-                offset.y = 0;
-                float ahead = Vector3.Dot(offset, direction), lane = Vector3.Dot(offset, lateral);
-                // Rivals 0.05 to 2 ahead and within 1.25 sideways push the bot away. Closer rivals
-                // push harder, and even slots break ties when a rival is straight ahead.
-                if (ahead > .05f && ahead < 2f && Mathf.Abs(lane) < 1.25f)
-                    steer += (Mathf.Abs(lane) > .1f ? -Mathf.Sign(lane) : (index % 2 == 0 ? -1f : 1f)) * (1 - ahead / 2f) * .8f;
-            }
-            Vector3 result = (direction + lateral * Mathf.Clamp(steer, -.9f, .9f)).normalized;
-            if (chosen && crossing)
-            {
-                float logLateral = chosen.transform.InverseTransformPoint(transform.position).x;
-                // On a log, the bot is pulled back toward the centre once it is more than 0.95 off
-                // it.
-                if (Mathf.Abs(logLateral) > .95f)
-                    result = (result - chosen.transform.right * Mathf.Sign(logLateral) * .55f).normalized;
-            }
-            return result;
-        }
-
-        void RequestJump(Vector3 direction, bool hazard)
-        {
-            direction.y = 0;
-            RequestedMove = Vector3.ClampMagnitude(direction, 1);
-            runner.SetAIMove(RequestedMove, true);
-            jumpReady = Time.time + .7f;
-            if (hazard) HazardJumps++;
-        }
-
-        void Move(Vector3 goal, bool allowJump)
-        {
-            Vector3 offset = goal - transform.position; offset.y = 0;
-            // Goals within about 0.17 give no direction.
-            Vector3 direction = offset.sqrMagnitude > .03f ? offset.normalized : Vector3.zero;
-            if (direction.sqrMagnitude > .1f) direction = AvoidCrowd(direction);
-            // In mud, never steer backwards along the route.
-            if (activeMud)
-            {
-                float forward = Vector3.Dot(direction, activeMud.transform.forward);
-                // The backward part of the direction is removed, keeping only forward and sideways
-                // movement.
-                if (forward < 0f) direction = (direction - activeMud.transform.forward * forward).normalized;
-            }
-
-            bool jump = false;
-            if (allowJump && runner.IsGrounded && Time.time >= jumpReady && direction.sqrMagnitude > .1f)
-            {
-                bool sweepSoon = SweeperApproaching(direction);
-                bool floorAhead = Physics.Raycast(transform.position + direction * (runner.JungleInMud ? .12f : 1.5f), Vector3.down,
-                    out var lowerFloor, 2.6f, ~0, QueryTriggerInteraction.Ignore);
-                // The bot jumps when the floor 1.5 ahead (0.12 in mud) is missing or more than
-                // 1.75 below.
-                bool asksClearance = !floorAhead || lowerFloor.point.y < transform.position.y - 1.75f;
-                // Jump onto a raised checkpoint floor ahead.
-                bool upperNotch = floorAhead
-                    && lowerFloor.collider.GetComponentInParent<JungleRollCheckpoint>()
-                    && lowerFloor.point.y > transform.position.y - capsule.height * .5f + .22f;
-                // A steep wall ahead triggers a jump; players, notches and obstacles are ignored
-                // for this.
-                bool hit = Physics.SphereCast(transform.position - Vector3.up * .15f, .22f, direction, out var ahead,
-                    runner.JungleInMud ? .8f : 1.8f, ~0, QueryTriggerInteraction.Ignore)
-                    && !ahead.collider.GetComponent<Player>()
-                    && !ahead.collider.GetComponentInParent<JungleRollNotch>()
-                    && !ahead.collider.GetComponentInParent<JungleRollObstacle>()
-                    && ahead.normal.y < .65f;
-                jump = sweepSoon || asksClearance || upperNotch || hit;
-                if (jump)
-                {
-                    jumpReady = Time.time + .7f;
-                    if (sweepSoon) HazardJumps++;
-                }
-            }
-            // Speed tapers within about 0.59 of the goal.
-            RequestedMove = direction * Mathf.Clamp01(offset.magnitude * 1.7f);
-            if (activeMud && Vector3.Dot(RequestedMove, activeMud.transform.forward) < -.12f) BackwardMudCommands++;
-            runner.SetAIMove(RequestedMove, jump);
-        }
-
-        float Distance(Vector3 goal) { goal.y = transform.position.y; return Vector3.Distance(transform.position, goal); }
     }
 }
