@@ -62,26 +62,26 @@ namespace Eltavan.JungleRoll
                 || !runner.MovementEnabled || course.Owner.HasFinished(runner))
             { runner?.SetAIMove(Vector3.zero, false); return; }
 
-            int c = course.CheckpointOf(runner);
-            if (checkpoint != c)
+            int reached = course.CheckpointOf(runner);
+            if (checkpoint != reached)
             {
                 // A checkpoint change resets all per-section state and the progress tracker.
-                checkpoint = c; step = 0; chosen = null; crossing = false;
+                checkpoint = reached; step = 0; chosen = null; crossing = false;
                 mudExiting = false; launchStone = null; activeMud = null;
                 nextDecision = 0f; progressZ = float.NegativeInfinity; progressAt = Time.time;
-                while (step < course.route.Length && course.route[step].checkpoint < c) step++;
+                while (step < course.route.Length && course.route[step].checkpoint < reached) step++;
                 // A step that targets the checkpoint just reached is skipped as already done.
                 if (step < course.route.Length && course.route[step].target
                     && course.route[step].target.GetComponentInParent<JungleRollCheckpoint>()) step++;
             }
             // The two mud sections are crossed along their own routes.
-            if (c == 1 || c == 4)
+            if (reached == 1 || reached == 4)
             {
                 if (course.mudRoutes != null && course.mudRoutes.Length == 2)
                 {
                     // Checkpoint 1 uses the first mud route and checkpoint 4 uses the second. This
                     // path is used only when exactly two routes exist.
-                    MoveThroughMud(course.mudRoutes[c == 1 ? 0 : 1]);
+                    MoveThroughMud(course.mudRoutes[reached == 1 ? 0 : 1]);
                     return;
                 }
             }
@@ -118,9 +118,9 @@ namespace Eltavan.JungleRoll
                 if (runner.JungleSupport == chosen) crossing = true;
                 // While on the log, the bot waits at the point the log gives.
                 if (crossing && chosen.TryWaitPoint(transform.position, out var wait, side)) { Move(wait, false); return; }
-                Vector3 appraoch = chosen.RoutePoint(crossing, side);
-                if (crossing && Distance(appraoch) < 1f) { step++; chosen = null; return; }
-                Move(appraoch, true);
+                Vector3 approach = chosen.RoutePoint(crossing, side);
+                if (crossing && Distance(approach) < 1f) { step++; chosen = null; return; }
+                Move(approach, true);
             }
             else if (s.gate)
             {

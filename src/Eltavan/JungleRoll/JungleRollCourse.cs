@@ -90,15 +90,15 @@ namespace Eltavan.JungleRoll
                     for(int i=0;i<count;i++)for(int j=i+1;j<count;j++){
                         int first=reverse?count-1-i:i, second=reverse?count-1-j:j;
                         Player pairA=runners[first], pairB=runners[second];
-                        if(!TryOverlap(pairA,pairB,out Vector3 aroundA,out float depth))continue;
+                        if(!TryOverlap(pairA,pairB,out Vector3 direction,out float depth))continue;
                         // Coincident centres get a fixed sideways direction whose sign depends on
                         // list order, so the two runners move opposite ways.
-                        if(aroundA.sqrMagnitude<.01f)aroundA=Vector3.right*(first<second?1:-1);
+                        if(direction.sqrMagnitude<.01f)direction=Vector3.right*(first<second?1:-1);
                         // Each push is capped at 0.40 m; when both can move, each takes half.
                         float correction=Mathf.Min(depth+.006f,.40f);
                         if(pairA.MovementEnabled&&pairB.MovementEnabled)correction*=.5f;
-                        if(pairA.MovementEnabled)pairA.SeparateJungleBody(-aroundA*correction);
-                        if(pairB.MovementEnabled)pairB.SeparateJungleBody(aroundA*correction);
+                        if(pairA.MovementEnabled)pairA.SeparateJungleBody(-direction*correction);
+                        if(pairB.MovementEnabled)pairB.SeparateJungleBody(direction*correction);
                         moved=true;
                     }
                     if(!moved)break;
