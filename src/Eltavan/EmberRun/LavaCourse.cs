@@ -87,9 +87,9 @@ namespace Eltavan.EmberRun
             foreach (var racer in racers)
             {
                 // Racers rising faster than 0.2 are treated as airborne and are not carried.
-                if (!racer.enabled || racer.finished || racer.player.ApprovalVerticalSpeed > .2f || !racer.Ground(racer.transform.position, out var hill, 1.35f)) continue;
+                if (!racer.enabled || racer.finished || racer.player.ApprovalVerticalSpeed > .2f || !racer.Ground(racer.transform.position, out var ground, 1.35f)) continue;
                 // Carry is sampled before the island moves so it matches this frame's step.
-                foreach (var island in islands) if (hill.collider == island.deck && racer.slot < carries.Length) { carries[racer.slot] = island.DeltaAt(Clock); break; }
+                foreach (var island in islands) if (ground.collider == island.deck && racer.slot < carries.Length) { carries[racer.slot] = island.DeltaAt(Clock); break; }
             }
             foreach (var island in islands) island.Pose(Clock);
             // Colliders must match the new island poses before racers are moved against them.
@@ -174,25 +174,25 @@ namespace Eltavan.EmberRun
             {
                 var lavaPoint = Vector3.Lerp(a, b, i / (float)steps);
                 // Clamps to the capsule's inner segment, giving point-to-capsule distance.
-                var body2D = new Vector3(bounds.center.x, Mathf.Clamp(lavaPoint.y, bounds.min.y + body.radius, bounds.max.y - body.radius), bounds.center.z);
-                if ((lavaPoint - body2D).sqrMagnitude <= reach * reach) return true;
+                var axisPoint = new Vector3(bounds.center.x, Mathf.Clamp(lavaPoint.y, bounds.min.y + body.radius, bounds.max.y - body.radius), bounds.center.z);
+                if ((lavaPoint - axisPoint).sqrMagnitude <= reach * reach) return true;
             }
             return false;
         }
         void Update()
         {
             if (!course || !course.Ready || course.Paused) return;
-            float clock = course.Clock; Pose(clock); var y = orb.position;
+            float clock = course.Clock; Pose(clock); var position = orb.position;
             if (Flying)
             {
                 float old = Mathf.Repeat(previousClock + phase + course.pattern * .71f, period), now = Mathf.Repeat(clock + phase + course.pattern * .71f, period);
                 // Swept test uses last frame's position only when continuous flight is proven;
                 // after wrap or rewind it tests the current point alone.
-                var oldPosition = wasFlying && clock >= previousClock && (pingPong || now >= old) ? previous : y;
+                var oldPosition = wasFlying && clock >= previousClock && (pingPong || now >= old) ? previous : position;
                 foreach (var racer in course.racers)
-                    if (!racer.finished && racer.enabled && racer.body.enabled && !course.IsBurning(racer) && Mathf.Abs(transform.InverseTransformPoint(racer.transform.position).z) <= radius + 1.4f && Touches(oldPosition, y, racer.body)) course.Burn(racer);
+                    if (!racer.finished && racer.enabled && racer.body.enabled && !course.IsBurning(racer) && Mathf.Abs(transform.InverseTransformPoint(racer.transform.position).z) <= radius + 1.4f && Touches(oldPosition, position, racer.body)) course.Burn(racer);
             }
-            previous = y; previousClock = clock; wasFlying = Flying;
+            previous = position; previousClock = clock; wasFlying = Flying;
         }
     }
 

@@ -143,8 +143,8 @@ namespace Eltavan.EmberRun {
 				// While in flight, steers toward the landing deck, keeping 1.2 units from its x
 				// edges. Past the last island it aims at the third checkpoint floor.
 				if (!grounded && Time.time < flightUntil[r.slot]) {
-					var l = landing[r.slot] < course.islands.Length ? course.islands[landing[r.slot]].deck.bounds : course.checkpointFloors[2].bounds;
-					Vector3 toMid = new Vector3(Mathf.Clamp((Mathf.Clamp(r.transform.position.x, l.min.x + 1.2f, l.max.x - 1.2f) - r.transform.position.x) * 1.2f, -.7f, .7f), 0, 1).normalized;
+					var landingBounds = landing[r.slot] < course.islands.Length ? course.islands[landing[r.slot]].deck.bounds : course.checkpointFloors[2].bounds;
+					Vector3 toMid = new Vector3(Mathf.Clamp((Mathf.Clamp(r.transform.position.x, landingBounds.min.x + 1.2f, landingBounds.max.x - 1.2f) - r.transform.position.x) * 1.2f, -.7f, .7f), 0, 1).normalized;
 					r.momentum = Vector3.MoveTowards(r.momentum, toMid * r.pace, 9 * Time.deltaTime); r.player.SetAIMove(r.momentum / 13, false); continue;
 				}
 				if (!grounded || !r.Ground(r.transform.position, out RaycastHit on, 1.35f)) {
