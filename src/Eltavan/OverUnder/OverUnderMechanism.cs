@@ -50,10 +50,9 @@ namespace Eltavan.OverUnder
             {
                 // Pattern 2 reverses the sweep direction; the phase offset is mirrored with it.
                 var side = pattern == 2 ? -1 : 1;
-                var local = moving;
                 var pitch = 0f;
                 var spin = clock * angularSpeed * (pattern == 2 ? .92f : pattern == 1 ? 1.12f : 1f);
-                local.localRotation = Quaternion.Euler(pitch, (spin * side) + phase * 360f * side, 0);
+                moving.localRotation = Quaternion.Euler(pitch, (spin * side) + phase * 360f * side, 0);
             }
             else moving.localPosition = rest + Vector3.up * Value(clock, pattern);
             if (pistonRods != null)
@@ -296,10 +295,10 @@ namespace Eltavan.OverUnder
             if (next < course.checkpointFloors.Length)
             {
                 // Being inside the next floor's footprint and just above it also reaches that checkpoint.
-                var p = course.checkpointFloors[next].bounds;
+                var bounds = course.checkpointFloors[next].bounds;
                 var pos = transform.position;
-                if (pos.x > p.min.x + .7f && pos.x < p.max.x - .7f && pos.z > p.min.z + .7f && pos.z < p.max.z - .7f
-                    && pos.y > p.max.y + .5f && pos.y < p.max.y + 3.1f)
+                if (pos.x > bounds.min.x + .7f && pos.x < bounds.max.x - .7f && pos.z > bounds.min.z + .7f && pos.z < bounds.max.z - .7f
+                    && pos.y > bounds.max.y + .5f && pos.y < bounds.max.y + 3.1f)
                     checkpoint = next;
             }
             // Finishing needs the last checkpoint and passing the finish line on z.
