@@ -109,19 +109,19 @@ namespace Eltavan.SpinCircuit
             if (!rider || rider.finished) return;
             rider.ClearContacts();
             int cp = Mathf.Clamp(rider.checkpoint, 0, checkpoints.Length - 1);
-            int avoid = rider.slot;
+            int spawnSlot = rider.slot;
             // Tries up to twenty grid slots, starting at the rider's own, for one at least 1.3
-            // units from every other racer. If none is clear, avoid keeps the rider's own slot and
+            // units from every other racer. If none is clear, spawnSlot keeps the rider's own slot and
             // racers may overlap.
             for (int offset = 0; offset < 20; offset++)
             {
-                Vector3 pose = Spawn((avoid + offset) % 20, cp);
+                Vector3 pose = Spawn((spawnSlot + offset) % 20, cp);
                 bool clear = true;
                 foreach (var other in runners) if (other != rider && Vector3.Distance(other.transform.position, pose) < 1.3f) { clear = false; break; }
-                if (clear) { avoid = (avoid + offset) % 20; break; }
+                if (clear) { spawnSlot = (spawnSlot + offset) % 20; break; }
             }
             WaterImpactFx.Create(new Vector3(rider.transform.position.x, waterY, rider.transform.position.z));
-            rider.player.Teleport(Spawn(avoid, cp));
+            rider.player.Teleport(Spawn(spawnSlot, cp));
             rider.node = 0;
             // Resumes route following at the first node whose checkpoint is not behind cp, so bots
             // do not walk back to nodes they already passed.
