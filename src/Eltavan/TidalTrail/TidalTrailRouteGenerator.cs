@@ -141,8 +141,8 @@ namespace Eltavan.TidalTrail {
             while (queue.Count > 0) {
                 // A state can be queued again when its cost drops, so cheaper paths found later
                 // still spread.
-                int node = queue.Dequeue(), queuedNode = node;
-                queued[queuedNode] = false;
+                int node = queue.Dequeue();
+                queued[node] = false;
                 int cell = node / 4, dir = node % 4, y = cell / columns, x = cell % columns;
                 for (int next = 0; next < 4; next++) {
                     int ny = y + (next == 2 ? -1 : next == 0 ? 1 : 0), nx = x + (next == 3 ? -1 : next == 1 ? 1 : 0);
