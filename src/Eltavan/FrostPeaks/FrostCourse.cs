@@ -125,9 +125,9 @@ namespace Eltavan.FrostPeaks
             int lateral = row == 0 ? 0 : row % 2 == 1 ? -(row + 1) / 2 : row / 2;
             // Podium places use the same five-wide alternating layout as the start grid, starting
             // 3.3 past the finish and 2.3 further per rank of five.
-            Vector3 local = finish.position + Vector3.right * lateral * 3.3f + Vector3.forward * (3.3f + ((place - 1) / 5) * 2.3f);
+            Vector3 spot = finish.position + Vector3.right * lateral * 3.3f + Vector3.forward * (3.3f + ((place - 1) / 5) * 2.3f);
             // Projeta o assento na rampa após centralizar o corpo na largura da faixa.
-            if (!checkpointFloors[checkpointFloors.Length - 1].Raycast(new Ray(local + Vector3.up * 5f, Vector3.down), out RaycastHit surface, 9f)) return false;
+            if (!checkpointFloors[checkpointFloors.Length - 1].Raycast(new Ray(spot + Vector3.up * 5f, Vector3.down), out RaycastHit surface, 9f)) return false;
             point = surface.point + Vector3.up * 1.08f;
             return true;
         }
@@ -292,10 +292,10 @@ namespace Eltavan.FrostPeaks
             if (overrideInput) moveInput = testInput;
             else if (!automated)
             {
-                Vector2 a = GameInput.MoveAxis;
+                Vector2 axis = GameInput.MoveAxis;
                 Vector3 f = Camera.main.transform.forward, r = Camera.main.transform.right;
                 f.y = r.y = 0f;
-                moveInput = f.normalized * a.y + r.normalized * a.x;
+                moveInput = f.normalized * axis.y + r.normalized * axis.x;
                 jump = GameInput.ConsumeJumpPressed();
             }
             else
