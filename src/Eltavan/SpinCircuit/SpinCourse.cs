@@ -143,8 +143,8 @@ namespace Eltavan.SpinCircuit
             int offset = lane == 0 ? 0 : lane % 2 == 1 ? -(lane + 1) / 2 : lane / 2;
             // Same lane pattern as Spawn, placed in front of the finish; each row of five is 2.3
             // units further forward.
-            Vector3 eye = finish.position + finish.right * (offset * 3.7f) + finish.forward * (3.5f + index / 5 * 2.3f);
-            if (!floor.Raycast(new Ray(eye + Vector3.up * 4, Vector3.down), out RaycastHit ground, 8) || ground.normal.y < 0.9f)
+            Vector3 spot = finish.position + finish.right * (offset * 3.7f) + finish.forward * (3.5f + index / 5 * 2.3f);
+            if (!floor.Raycast(new Ray(spot + Vector3.up * 4, Vector3.down), out RaycastHit ground, 8) || ground.normal.y < 0.9f)
                 return false;
             position = ground.point + Vector3.up * 1.08f;
             return true;
