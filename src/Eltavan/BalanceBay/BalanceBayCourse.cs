@@ -54,10 +54,10 @@ namespace Eltavan.BalanceBay
             // Load is rebuilt from scratch every physics step. Because of this, a platform with
             // nobody standing on it eases back toward level.
             for(int i=0;i<platforms.Length;i++)if(platforms[i])platforms[i].ClearLoad();
-            for(int i=0;i<runners.Count;i++){var r=runners[i];if(r&&r.MovementEnabled&&!Owner.HasFinished(r)&&TrySupport(r,out var s)){var p=s.collider.GetComponentInParent<BalanceBayPlatform>();if(p&&p.solid==s.collider)p.AddLoad(s.point);
+            for(int i=0;i<runners.Count;i++){var r=runners[i];if(r&&r.MovementEnabled&&!Owner.HasFinished(r)&&TrySupport(r,out var hit)){var p=hit.collider.GetComponentInParent<BalanceBayPlatform>();if(p&&p.solid==hit.collider)p.AddLoad(hit.point);
             // Checkpoints must be reached in order. Touching any checkpoint other than reached+1
             // is ignored, so skipping one never advances the runner.
-            var c=s.collider.GetComponentInParent<BalanceBayCheckpoint>();if(c&&c.index==reached[i]+1)reached[i]=c.index;}}
+            var c=hit.collider.GetComponentInParent<BalanceBayCheckpoint>();if(c&&c.index==reached[i]+1)reached[i]=c.index;}}
             // Platforms tick after every runner has added load, so the tilt uses the complete load
             // for this step.
             for(int i=0;i<platforms.Length;i++)if(platforms[i])platforms[i].Tick(Time.fixedDeltaTime,settings);}

@@ -68,8 +68,8 @@ namespace Eltavan.BalanceBay
             {
                 if (kind == Mechanism.Pendulum) for (int i = 0; i < 2; i++)
                 {
-                    var pivot = PositionAt(clock + t, i) + RotationAt(clock + t, i) * new Vector3(0, -armLength, 0);
-                    if (Mathf.Abs(lane - pivot.x) < 2.05f && pivot.y - 1.65f < 2.7f) return false;
+                    var armEnd = PositionAt(clock + t, i) + RotationAt(clock + t, i) * new Vector3(0, -armLength, 0);
+                    if (Mathf.Abs(lane - armEnd.x) < 2.05f && armEnd.y - 1.65f < 2.7f) return false;
                 }
                 else
                 {
