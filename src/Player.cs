@@ -269,7 +269,7 @@ public class Player : MonoBehaviour
     private int lastIdleGesture = -1;
     public string RacerName { get; private set; } = "PLAYER";
 
-    public void ParkOnApprovalPodium(Vector3 position, Quaternion rotation)
+    public void ParkOnPodium(Vector3 position, Quaternion rotation)
     {
         SetMovementEnabled(false);
         SetAIMove(Vector3.zero, false);
@@ -288,8 +288,8 @@ public class Player : MonoBehaviour
         airTime = 0f;
         if (animator != null) { animator.SetFloat("Speed", 0f); animator.SetBool("Grounded", IsGrounded); animator.SetFloat("VerticalSpeed", 0f); }
     }
-    public float ApprovalVerticalSpeed => velocity.y;
-    public void RejectApprovalSideSupport()
+    public float VerticalSpeed => velocity.y;
+    public void RejectSideSupport()
     {
         velocity.y = Mathf.Min(velocity.y, -3.8f);
         jumpBufferedUntil = -1f;

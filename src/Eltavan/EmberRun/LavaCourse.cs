@@ -87,7 +87,7 @@ namespace Eltavan.EmberRun
             foreach (var racer in racers)
             {
                 // Racers rising faster than 0.2 are treated as airborne and are not carried.
-                if (!racer.enabled || racer.finished || racer.player.ApprovalVerticalSpeed > .2f || !racer.Ground(racer.transform.position, out var ground, 1.35f)) continue;
+                if (!racer.enabled || racer.finished || racer.player.VerticalSpeed > .2f || !racer.Ground(racer.transform.position, out var ground, 1.35f)) continue;
                 // Carry is sampled before the island moves so it matches this frame's step.
                 foreach (var island in islands) if (ground.collider == island.deck && racer.slot < carries.Length) { carries[racer.slot] = island.DeltaAt(Clock); break; }
             }

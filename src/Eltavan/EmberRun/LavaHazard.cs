@@ -88,7 +88,7 @@ namespace Eltavan.EmberRun {
 					// rejected punch can hit again on the next frame.
 					if (racer.player.ApplyPunchImpact(force, impact, 3.8f)) { racer.hits++; racer.momentum = force * 4; hitAt[racer.slot] = Time.time + 1.1f; }
 				}
-				if (!racer.automated || racer.overrideInput || Time.time < jumpAt[racer.slot] || !racer.Ground(p, out RaycastHit floor, 1.5f) || racer.player.ApprovalVerticalSpeed > .2f) continue;
+				if (!racer.automated || racer.overrideInput || Time.time < jumpAt[racer.slot] || !racer.Ground(p, out RaycastHit floor, 1.5f) || racer.player.VerticalSpeed > .2f) continue;
 				// Jumps if the arm is near now or 0.28 s ahead along the current momentum. Lower
 				// skill gives a longer jump cooldown; skill 0 adds 0.12 s.
 				if (kind == Kind.Sweeper && Mathf.Min(Distance(p + racer.momentum * .28f, .28f), d) < 1.8f) {
@@ -139,7 +139,7 @@ namespace Eltavan.EmberRun {
 			if (!course || !course.Ready || course.Paused || course.islands.Length == 0) return;
 			foreach (var r in course.racers) {
 				if (!r.enabled || r.finished || !r.automated || r.overrideInput || course.IsBurning(r)) continue;
-				bool grounded = r.player.ApprovalVerticalSpeed <= .2f && r.Ground(r.transform.position, out _, 1.35f);
+				bool grounded = r.player.VerticalSpeed <= .2f && r.Ground(r.transform.position, out _, 1.35f);
 				// While in flight, steers toward the landing deck, keeping 1.2 units from its x
 				// edges. Past the last island it aims at the third checkpoint floor.
 				if (!grounded && Time.time < flightUntil[r.slot]) {

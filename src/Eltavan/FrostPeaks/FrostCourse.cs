@@ -285,7 +285,7 @@ namespace Eltavan.FrostPeaks
             if (course == null || course.Paused || finished) return;
             player.SetMovementEnabled(course.Ready);
             if (!course.Ready) { momentum = Vector3.zero; player.SetAIMove(Vector3.zero, false); return; }
-            bool grounded = player.ApprovalVerticalSpeed <= .2f
+            bool grounded = player.VerticalSpeed <= .2f
                 && Ground(transform.position, out _);
             bool jump = false;
             Vector3 moveInput;
@@ -437,7 +437,7 @@ namespace Eltavan.FrostPeaks
         public void Park(Vector3 point, int place)
         {
             finished = true; momentum = Vector3.zero; player.SetQualifiedPlace(place);
-            player.ParkOnApprovalPodium(point, Quaternion.Euler(0, 180, 0));
+            player.ParkOnPodium(point, Quaternion.Euler(0, 180, 0));
             parked = transform.position; player.Celebrate();
         }
 
@@ -446,7 +446,7 @@ namespace Eltavan.FrostPeaks
             if (course == null || course.Paused) return;
             // Parked racers are snapped back if anything moves them more than 0.05 from their
             // seat.
-            if (finished) { if (Vector3.Distance(transform.position, parked) > .05f) player.ParkOnApprovalPodium(parked, Quaternion.Euler(0,180,0)); return; }
+            if (finished) { if (Vector3.Distance(transform.position, parked) > .05f) player.ParkOnPodium(parked, Quaternion.Euler(0,180,0)); return; }
             if (player.animator != null) player.animator.SetFloat("Speed", Mathf.Clamp01(momentum.magnitude / 8f));
             int next = checkpoint + 1;
             if (next < course.checkpoints.Length)

@@ -134,7 +134,7 @@ namespace Eltavan.OverUnder
         {
             // Any ignored deck collisions are restored before the rider is parked.
             ClearReleasedContacts();
-            player.ParkOnApprovalPodium(position, rotation);
+            player.ParkOnPodium(position, rotation);
             finishFloor = floor;
             finishLocalPosition = floor.InverseTransformPoint(transform.position);
             finishLocalRotation = Quaternion.Inverse(floor.rotation) * transform.rotation;
@@ -150,7 +150,7 @@ namespace Eltavan.OverUnder
             // or when movement was re-enabled.
             if (player.MovementEnabled || (transform.position - target).sqrMagnitude > .0025f
                 || Quaternion.Angle(transform.rotation, rotation) > .5f)
-                player.ParkOnApprovalPodium(target, rotation);
+                player.ParkOnPodium(target, rotation);
         }
 
         /// <summary>True while deck surfaces are ignored so the rider can drop past their edge.</summary>
@@ -200,7 +200,7 @@ namespace Eltavan.OverUnder
                 }
             }
             // A rising or grounded rider keeps its current deck contacts.
-            if (player.ApprovalVerticalSpeed > 0f || TryGround(out _)) return;
+            if (player.VerticalSpeed > 0f || TryGround(out _)) return;
 
             for (int i = 0; i < course.mechanisms.Length; i++)
             {
@@ -223,7 +223,7 @@ namespace Eltavan.OverUnder
             if (ReleasingEdge)
             {
                 support = null;
-                player.RejectApprovalSideSupport();
+                player.RejectSideSupport();
                 // A small downward nudge so the rider starts falling clear of the released edge.
                 body.Move(Vector3.down * .035f);
             }

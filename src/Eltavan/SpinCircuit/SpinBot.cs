@@ -43,7 +43,7 @@ namespace Eltavan.SpinCircuit {
             var mover=node.targets[lane].GetComponentInParent<SpinMechanism>();
             // Aims at where the shuttle will be 0.42 seconds from now, not at where it is.
             if(mover&&mover.kind==SpinMechanism.Kind.Shuttle)target += mover.PositionAt(course.Clock+.42f,course.pattern)-mover.moving.position;
-            bool grounded=player.ApprovalVerticalSpeed<=.1f&&rider.Ground(pos,out _,1.3f);
+            bool grounded=player.VerticalSpeed<=.1f&&rider.Ground(pos,out _,1.3f);
             // Moves to the next node only while grounded, so it never advances in mid-air.
             if(n<course.route.Length-1&&pos.z>target.z-.45f&&Mathf.Abs(pos.x-target.x)<3.8f&&grounded){rider.node++;lastNode=-1;player.SetAIMove(Vector3.zero,false);return;}
             var desired=target-pos;desired.y=0;

@@ -240,7 +240,7 @@ namespace Eltavan.SpinCircuit
                 // Grounded, non-rising racers are pressed down slightly after the push so they
                 // stay on the floor and are not left hovering.
                 foreach (var runner in runners)
-                    if (!runner.finished && runner.player.ApprovalVerticalSpeed <= 0 && runner.Ground(runner.transform.position, out _, 1.3f))
+                    if (!runner.finished && runner.player.VerticalSpeed <= 0 && runner.Ground(runner.transform.position, out _, 1.3f))
                         runner.body.Move(Vector3.down * 0.055f);
             }
             finally

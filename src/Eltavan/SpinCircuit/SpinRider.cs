@@ -52,7 +52,7 @@ namespace Eltavan.SpinCircuit
             }
             // Only an airborne, non-rising rider with no ground below gets moving platforms
             // ignored, so it falls past a disc or shuttle edge instead of catching on its side.
-            if (player.ApprovalVerticalSpeed > 0 || Ground(transform.position, out _)) return;
+            if (player.VerticalSpeed > 0 || Ground(transform.position, out _)) return;
             foreach (var mechanism in course.mechanisms)
             {
                 if (mechanism.kind != SpinMechanism.Kind.Disc && mechanism.kind != SpinMechanism.Kind.Shuttle) continue;
@@ -64,12 +64,12 @@ namespace Eltavan.SpinCircuit
                     Physics.IgnoreCollision(body, surface, true); ignored.Add(surface);
                 }
             }
-            if (ignored.Count > 0) { support = null; player.RejectApprovalSideSupport(); body.Move(Vector3.down * 0.025f); }
+            if (ignored.Count > 0) { support = null; player.RejectSideSupport(); body.Move(Vector3.down * 0.025f); }
         }
 
         public void Carry()
         {
-            if (!support || !body.enabled || !player.MovementEnabled || player.ApprovalVerticalSpeed > 0 || ignored.Count > 0) return;
+            if (!support || !body.enabled || !player.MovementEnabled || player.VerticalSpeed > 0 || ignored.Count > 0) return;
             if (support.kind == SpinMechanism.Kind.Belt)
             {
                 // When a rider first steps onto a belt, its flow is held back for 0.1 s.
@@ -106,7 +106,7 @@ namespace Eltavan.SpinCircuit
         public void Park(Vector3 position, Quaternion rotation, int place)
         {
             finished = true; ClearContacts(); player.SetQualifiedPlace(place);
-            player.ParkOnApprovalPodium(position, rotation);
+            player.ParkOnPodium(position, rotation);
             parked = transform.position; parkedRotation = rotation; player.Celebrate();
         }
 
@@ -118,12 +118,12 @@ namespace Eltavan.SpinCircuit
             if (finished)
             {
                 // A parked racer is held within 0.05 units of its podium spot.
-                if (Vector3.Distance(transform.position, parked) > 0.05f) player.ParkOnApprovalPodium(parked, parkedRotation);
+                if (Vector3.Distance(transform.position, parked) > 0.05f) player.ParkOnPodium(parked, parkedRotation);
                 return;
             }
             // Support is found again every frame, so leaving a platform drops the carry at once.
             support = null;
-            if (ignored.Count == 0 && player.ApprovalVerticalSpeed <= 0 && Ground(transform.position, out RaycastHit hit))
+            if (ignored.Count == 0 && player.VerticalSpeed <= 0 && Ground(transform.position, out RaycastHit hit))
             {
                 var mechanism = hit.collider.GetComponentInParent<SpinMechanism>();
                 if (mechanism && mechanism.IsSupport)
