@@ -336,8 +336,6 @@ public partial class TumbleRush : MonoBehaviour
                         collider.isTrigger = false; collider.convex = false; collider.enabled = true;
                     }
                 }
-                // The ?? operator is used here. Unity's overloaded null check does not apply to
-                // it, so a destroyed component would be reused instead of replaced.
                 var controller = oldTurbine.GetComponent<FactoryLaunchTurbine>(); if (!controller) controller = oldTurbine.gameObject.AddComponent<FactoryLaunchTurbine>();
                 controller.Configure(insideFanTransform, pads);
                 layoutRecorder?.TrackAdditionalSubtree(oldTurbine);
